@@ -1,0 +1,4 @@
+namespace AIBarDeviceManager
+{
+    public delegate void InputReportReceivedEventHandler(object sender, InputReportEventArgs e);
+}

@@ -1,0 +1,15 @@
+namespace Analyzer.RawDataProcessor.Common {
+    public partial class Setting {
+        public partial class Meta {
+            /// <summary>
+            /// Frame size recorded together with the component setting it describes.
+            /// </summary>
+            public uint FrameSize;
+            public ISetting Setting;
+        }
+
+        public byte[] TouchScreenLayout;
+
+        public Meta[] Data;
+    }
+}
