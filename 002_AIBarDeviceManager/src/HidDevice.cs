@@ -225,13 +225,13 @@ namespace AIBarDeviceManager
                         RawInput.RAWINPUTDEVICELIST rid = pRawInputDeviceListPointer[i];
 
 
-                        if (rid.dwType == RawInput.RawDeviceType.HID)
+                        if (rid.dwType == RawInput.CONST_DEFINE.RIM_TYPEHID)
                         {
                             RawInput.RID_DEVICE_INFO deviceInfo = new RawInput.RID_DEVICE_INFO();
                             uint dwSize = (uint)Marshal.SizeOf(typeof(RawInput.RID_DEVICE_INFO));
 
 
-                            if (RawInput.GetRawInputDeviceInfo(rid.hDevice, RawInput.RawInputDeviceInfo.RIDI_DEVICEINFO, ref deviceInfo, ref dwSize) >= 0)
+                            if (RawInput.GetRawInputDeviceInfo(rid.hDevice, RawInput.CONST_DEFINE.RIDI_DEVICEINFO, ref deviceInfo, ref dwSize) >= 0)
                             {
                                 if (usagePage == deviceInfo.hid.usUsagePage && usage == deviceInfo.hid.usUsage &&
                                     vendorId == deviceInfo.hid.dwVendorId && productId == deviceInfo.hid.dwProductId)
@@ -241,7 +241,7 @@ namespace AIBarDeviceManager
                                     // matching the builder's capacity.
                                     dwSize = (uint)tempStringBuilder.Capacity;
 
-                                    if (RawInput.GetRawInputDeviceInfo(rid.hDevice, RawInput.RawInputDeviceInfo.RIDI_DEVICENAME, tempStringBuilder, ref dwSize) >= 0)
+                                    if (RawInput.GetRawInputDeviceInfo(rid.hDevice, RawInput.CONST_DEFINE.RIDI_DEVICENAME, tempStringBuilder, ref dwSize) >= 0)
                                     {
                                         pathNameList.Add(tempStringBuilder.ToString());
                                     }

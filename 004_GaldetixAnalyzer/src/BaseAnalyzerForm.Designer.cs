@@ -258,7 +258,7 @@ namespace Galdetix.Analyzer
                 case Galdetix.Controls.BaseForm.Status.Idle:
                     this.mainPanel.Enabled = true;
                     break;
-                case Galdetix.Controls.BaseForm.Status.Running:
+                case Galdetix.Controls.BaseForm.Status.Busy:
                     this.mainPanel.Enabled = false;
                     break;
             }

@@ -25,4 +25,17 @@ namespace Galdetix.Analyzer
         /// </summary>
         bool ToRemove { get; }
     }
+
+    public struct ProcessorMessage
+    {
+        public String Message;
+    }
+
+    /// <summary>
+    /// Processor that also raises results through Output.
+    /// </summary>
+    public interface IResultableProcessor<TSetting, TData, TOutput> : IProcessor<TSetting, TData>, IDisposable
+    {
+        event Action<TOutput> Output;
+    }
 }

@@ -35,4 +35,9 @@ namespace Galdetix.Analyzer
         /// </summary>
         Control Navigator { get; }
     }
+
+    public struct ProviderMessage
+    {
+        public String Message;
+    }
 }

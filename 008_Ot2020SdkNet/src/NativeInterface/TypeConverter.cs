@@ -1,4 +1,5 @@
 using Ot2020.Sdk.Net.NativeInterface;
+using Ot2020.Sdk.Net.Types;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -143,7 +144,7 @@ namespace Ot2020.Sdk.Net.NativeInterface
         /// This is the reverse lookup by linear scan. A byte with no mapping throws
         /// ArgumentOutOfRangeException, while the forward direction falls back to 0 (Unknown).
         /// </summary>
-        internal static Types.PollingDataType PollingDataType(byte value)
+        internal static Types.PollingDataType PollingDataType(this byte value)
         {
             foreach (var kv in pollingDataType)
                 if (kv.Value == value)
@@ -161,7 +162,7 @@ namespace Ot2020.Sdk.Net.NativeInterface
         /// <summary>
         /// Same rule as PollingDataType: 0 maps to Unknown, and any other unmapped byte throws.
         /// </summary>
-        internal static Types.ByteOrder ByteOrder(byte value)
+        internal static Types.ByteOrder ByteOrder(this byte value)
         {
             foreach (var kv in byteOrder)
                 if (kv.Value == value)

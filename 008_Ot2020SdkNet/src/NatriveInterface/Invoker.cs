@@ -1,8 +1,6 @@
 using Galdetix.Helpers;
 using Ot2020.Sdk.Net.NativeInterface;
 using Ot2020.Sdk.Net.Types;
-using Ot2020.Sdk.Net.Utilities;
-using Ot2020.Sdk.Net.Utilities.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

@@ -1,9 +1,10 @@
+using System.Runtime.InteropServices;
+
 namespace Ot2020.Sdk.Net.Types
 {
     /// <summary>
-    /// Has no members.
+    /// Called by the native enumeration once per device, with its native path and serial number.
     /// </summary>
-    internal class DeviceCallback
-    {
-    }
+    [UnmanagedFunctionPointer(CallingConvention.StdCall)]
+    internal delegate void DeviceCallback(nint destination, nint path, nint sn);
 }

@@ -10,9 +10,11 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
     public interface IDataDemonstration<TSetting, TData> : IDataDemonstration, IDisposable
     {
         void Initialize(TSetting setting);
+
+        void SetData(TData value);
     }
 
-    public interface IDataDemonstration
+    public interface IDataDemonstration : IDisposable
     {
         /// <summary>
         /// Takes an object, so it can be called without knowing the data type.
@@ -20,5 +22,10 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
         void SetData(object data);
 
         Control Demonstrator { get; }
+
+        /// <summary>
+        /// The UI control the running control shows.
+        /// </summary>
+        Control Control { get; }
     }
 }
