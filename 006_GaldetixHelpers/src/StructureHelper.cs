@@ -214,7 +214,11 @@ namespace Galdetix.Helpers
                 {
                     indexs[level] += 1;
                 }
-                level++;
+                // Only an instance field set up a next level; a static one is skipped in place.
+                if (!field.IsStatic)
+                {
+                    level++;
+                }
             }
         }
 

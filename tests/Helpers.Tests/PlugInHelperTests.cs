@@ -1,0 +1,55 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Galdetix.Helpers;
+using Microsoft.CSharp;
+using Xunit;
+
+namespace Helpers.Tests
+{
+    public class PlugInHelperTests
+    {
+        /// <summary>
+        /// A folder with a compiled plug-in assembly and a file that is no assembly at all.
+        /// </summary>
+        private static string CreatePlugInFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            var parameters = new CompilerParameters { OutputAssembly = Path.Combine(folder, "PlugIns.dll") };
+            var results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters,
+                "public class Ready : System.IDisposable { public void Dispose() { } }" +
+                "public abstract class Abstract : System.IDisposable { public void Dispose() { } }" +
+                "public class NeedsArgument : System.IDisposable { public NeedsArgument(int a) { } public void Dispose() { } }" +
+                "public class Unrelated { }");
+            Assert.False(results.Errors.HasErrors);
+            File.WriteAllText(Path.Combine(folder, "Broken.dll"), "not an assembly");
+            return folder;
+        }
+
+        [Fact]
+        public void TypesAndMembersAreFoundInAFolderWithProgressAndFailuresSkipped()
+        {
+            var folder = CreatePlugInFolder();
+            try
+            {
+                var progress = new List<int>();
+                var creators = PlugInHelper.GetAllTypes<IDisposable>(folder, progress.Add).ToList();
+                Assert.Equal(new[] { "Abstract", "NeedsArgument", "Ready" }, creators.Select(c => c.TypeName).OrderBy(n => n));
+                Assert.Equal(0, progress.First());
+                Assert.Equal(100, progress.Last());
+                Assert.Equal(progress.OrderBy(p => p), progress);
+                Assert.IsAssignableFrom<IDisposable>(creators.Single(c => c.Match("Ready")).Create());
+
+                var members = PlugInHelper.GetAllMembers<IDisposable>(folder, null).ToList();
+                Assert.Equal("Ready", Assert.Single(members).GetType().FullName);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
