@@ -1,7 +1,10 @@
 using System;
 using System.Linq;
 using System.Threading;
+using Ot2020.LocalService.Net;
 using Ot2020.Sdk.Net;
+using Ot2020.ServiceFeature.Net.Types;
+using Feature = Ot2020.ServiceFeature.Net.ServiceFeature;
 
 namespace Devices
 {
@@ -13,6 +16,8 @@ namespace Devices
         private static void Main()
         {
             Ot2020Sdk();
+            LocalService();
+            ServiceFeature();
         }
 
         private static string Hex(byte[] bytes, int count = 16)
@@ -62,6 +67,44 @@ namespace Devices
                     }
                 }
                 Console.WriteLine("closed");
+            }
+        }
+
+        private static void LocalService()
+        {
+            Console.WriteLine("== Ot2020.LocalService.Net");
+            // A 32x8 image per camera with a bright spot, the first camera's one column further.
+            Func<int, byte[]> image = x => Enumerable.Range(0, 32 * 8).Select(i => (byte)(i % 32 == x && i / 32 == 4 ? 240 : 10)).ToArray();
+            using (var processor = new ImageProcessor(32, 8, new byte[] { 128 }))
+            using (var fitter = new CameraFitter(new byte[16], new[] { new byte[] { 1, 0 }, new byte[] { 0, 0 } }))
+            using (var collection = new SourceCollection(SourceCollection.FitType.Straight, 2))
+            {
+                var results = new[] { processor.Process(image(12)), processor.Process(image(11)) };
+                Console.WriteLine("image processor result {0}", Hex(results[0]));
+                var point = fitter.Precalculate(results);
+                Console.WriteLine("precalculated point ({0}, {1})", point.X, point.Y);
+                collection.AddItem(results);
+                var layout = fitter.Fit(new[] { collection.GetHandle() },
+                    percentage => Console.WriteLine("fit {0}%", percentage),
+                    preview => Console.WriteLine("preview group {0}: ({1}, {2})", preview.Key, preview.Value.X, preview.Value.Y));
+                Console.WriteLine("fitted layout {0}", Hex(layout));
+            }
+        }
+
+        private static void ServiceFeature()
+        {
+            Console.WriteLine("== Ot2020.ServiceFeature.Net");
+            var layout = Feature.TouchScreenLayoutCreate(new Rectangle(0, 300, 0, 500), new Rectangle(10, 290, 10, 490),
+                new[] { new CameraAttitude(0, 0, 0.125f), new CameraAttitude(500, 0, 0.375f) }, LengthUnit.Millimeter);
+            Console.WriteLine("touch-screen layout {0} bytes: {1}", layout.Length, Hex(layout));
+            var calibrating = Feature.ImageCalibratingCreate(new[] { new CalibratingSource(0, 0.1f, 0.2f), new CalibratingSource(1, 0.3f, 0.4f) });
+            Console.WriteLine("image calibrating {0} bytes: {1}", calibrating.Length, Hex(calibrating));
+            using (var parameter = new Feature.ImageProcessorParameter(128, 32))
+            {
+                parameter.SetFocus(0, 8, 16);
+                parameter.SetExposure(500);
+                parameter.SetVerticalOffset(-3);
+                Console.WriteLine("image processor parameter: {0}", Hex(parameter.Dump()));
             }
         }
     }
