@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using Gardenor.AIBar;
 using Ot2020.LocalService.Net;
 using Ot2020.Sdk.Net;
 using Ot2020.ServiceFeature.Net.Types;
@@ -15,6 +16,7 @@ namespace Devices
     {
         private static void Main()
         {
+            AIBar();
             Ot2020Sdk();
             LocalService();
             ServiceFeature();
@@ -23,6 +25,45 @@ namespace Devices
         private static string Hex(byte[] bytes, int count = 16)
         {
             return BitConverter.ToString(bytes.Take(count).ToArray()) + (bytes.Length > count ? "-..." : "");
+        }
+
+        private static void AIBar()
+        {
+            Console.WriteLine("== Gardenor.AIBar");
+            using (var arrived = new ManualResetEvent(false))
+            {
+                AIBarDevice bar = null;
+                AIBarDevice.AIBarDeviceArrival += device => { bar = device; arrived.Set(); };
+                AIBarDevice.Initialize(ApplicationType.Window);
+                if (arrived.WaitOne(5000))
+                {
+                    ushort width = 0, height = 0;
+                    bar.GetWidth(ref width);
+                    bar.GetHeight(ref height);
+                    Console.WriteLine("bar {0}, tag {1}, {2}x{3}", bar.NativeHidDevicePath, bar.GetTag(), width, height);
+                    bar.SmulateTouchScreen(true);
+                    Console.WriteLine("touch-screen simulation on");
+                    var points = 0;
+                    using (var enough = new ManualResetEvent(false))
+                    {
+                        bar.DataReceived += (sender, args) =>
+                        {
+                            var touch = args.TouchPacket.TouchFrame.Touch[0];
+                            if (Interlocked.Increment(ref points) <= 3)
+                            {
+                                Console.WriteLine("touch status 0x{0:X2} at ({1}, {2})", touch.Status, touch.X, touch.Y);
+                            }
+                            else
+                            {
+                                enough.Set();
+                            }
+                        };
+                        enough.WaitOne(5000);
+                    }
+                }
+                AIBarDevice.Cleanup();
+                Console.WriteLine("cleaned up");
+            }
         }
 
         private static void Ot2020Sdk()
