@@ -72,6 +72,23 @@ namespace AIBarDeviceManager
             }
         }
 
+        /// <summary>
+        /// Device-interface arrivals and removals become DeviceChange events; every other message
+        /// goes to the base window procedure.
+        /// </summary>
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == WindowsAPI.WM_DEVICECHANGE && m.LParam != IntPtr.Zero
+                && (m.WParam.ToInt32() == WindowsAPI.DBT_DEVICEARRIVAL || m.WParam.ToInt32() == WindowsAPI.DBT_DEVICEREMOVECOMPLETE)
+                && Marshal.ReadInt32(m.LParam, (int)Marshal.OffsetOf(typeof(WindowsAPI.DEV_BROADCAST_DEVICEINTERFACE), "dbcc_devicetype")) == WindowsAPI.DBT_DEVTYPE_DEVICEINTERFACE)
+            {
+                string devPath = Marshal.PtrToStringUni(m.LParam + (int)Marshal.OffsetOf(typeof(WindowsAPI.DEV_BROADCAST_DEVICEINTERFACE), "dbcc_name"));
+                OnDeviceChange(m.WParam.ToInt32() == WindowsAPI.DBT_DEVICEARRIVAL ? DeviceChangeEventType.Arrial : DeviceChangeEventType.Removed, devPath);
+                return;
+            }
+            base.WndProc(ref m);
+        }
+
         private void OnDeviceChange(DeviceChangeEventType changeType, string devPath)
         {
             if (DeviceChange != null)

@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using System.Threading;
+using AIBarDeviceManager;
 using Gardenor.AIBar;
+using HidHostStandIn;
 using Ot2020.LocalService.Net;
 using Ot2020.Sdk.Net;
 using Ot2020.ServiceFeature.Net.Types;
@@ -17,6 +19,7 @@ namespace Devices
         private static void Main()
         {
             AIBar();
+            HidDevices();
             Ot2020Sdk();
             LocalService();
             ServiceFeature();
@@ -64,6 +67,45 @@ namespace Devices
                 AIBarDevice.Cleanup();
                 Console.WriteLine("cleaned up");
             }
+        }
+
+        private static void HidDevices()
+        {
+            Console.WriteLine("== AIBarDeviceManager");
+            // The stand-in's part: plugging the Ot2020 HID device into the stand-in HID host.
+            using (new PluggedHidDevice())
+            {
+                foreach (var path in HidDevice.FindHidDevices(0xFF00, 0x01, 0x2A60, 0x2020))
+                {
+                    Console.WriteLine("HID device {0}", path);
+                    using (var device = HidDevice.CreateByPathname(path, false))
+                    using (var received = new ManualResetEvent(false))
+                    {
+                        device.GetFirmwareVersion(1, out var firmware);
+                        Console.WriteLine("firmware {0} {1}.{2}.{3}.{4}", firmware.Type, firmware.Major, firmware.Minor, firmware.Build, firmware.Revision);
+
+                        device.GetDataPartitionIdTouchScreenLayout(0, out var id);
+                        var written = Enumerable.Range(0, 100).Select(i => (byte)(255 - i)).ToArray();
+                        device.WriteDataPartition(0, id, written);
+                        device.ReadDataPartition(0, id, out var read);
+                        Console.WriteLine("partition {0}: wrote {1} bytes, read {2} bytes back, same: {3}", id, written.Length, read.Length, written.SequenceEqual(read.Take(written.Length)));
+
+                        var reports = 0;
+                        device.InputReportReceived += (sender, e) =>
+                        {
+                            if (Interlocked.Increment(ref reports) == 1)
+                            {
+                                Console.WriteLine("input report: {0} bytes, {1}", e.InputReportData.Length, Hex(e.InputReportData));
+                                received.Set();
+                            }
+                        };
+                        device.SetPollingDataReport(1);
+                        received.WaitOne(5000);
+                        device.SetPollingDataNotReport(1);
+                    }
+                }
+            }
+            Console.WriteLine("disposed");
         }
 
         private static void Ot2020Sdk()

@@ -335,7 +335,7 @@ uint8_t dev_image_result(uint8_t comp, uint8_t capacity, uint8_t *buffer, uint8_
 SETTING(dev_get_exposure, dev_set_exposure, uint16_t, exposure, IF_TOUCH_PROCESSOR)
 SETTING(dev_get_vertical_offset, dev_set_vertical_offset, int8_t, vertical_offset, IF_TOUCH_PROCESSOR)
 SETTING(dev_get_light_source, dev_set_light_source, uint8_t, light_source, IF_TOUCH_PROCESSOR)
-SETTING(dev_get_diagnosis, dev_set_diagnosis, uint8_t, diagnosis, IF_TOUCH_PROCESSOR)
+SETTING(dev_get_diagnosis, dev_set_diagnosis, uint8_t, diagnosis, IF_STORAGE)
 
 uint8_t dev_set_camera_working_mode(uint8_t comp, uint8_t value)
 {
