@@ -491,10 +491,16 @@ uint8_t dev_create_image_processor_parameter_to_swap(uint8_t comp)
 	END(DEV_OK);
 }
 
+/* Whether length bytes fit both the component's swap and the partition. */
+static int swap_fits(const component_t *c, const partition_t *p, uint16_t length)
+{
+	return has_interface(c, IF_SWAPABLE_MEMORY) && length <= SWAP_CAPACITY && length <= p->sector_size * p->sector_count;
+}
+
 uint8_t dev_swap_save(uint8_t comp, uint8_t id, uint16_t length)
 {
 	PARTITION(comp, id);
-	if (!has_interface(c, IF_SWAPABLE_MEMORY) || length > SWAP_CAPACITY || length > p->sector_size * p->sector_count)
+	if (!swap_fits(c, p, length))
 		END(DEV_ERR_ARGUMENT);
 	memset(p->data, 0xFF, p->sector_size * p->sector_count);
 	memcpy(p->data, c->swap, length);
@@ -506,7 +512,7 @@ uint8_t dev_swap_save(uint8_t comp, uint8_t id, uint16_t length)
 uint8_t dev_swap_load(uint8_t comp, uint8_t id, uint16_t length)
 {
 	PARTITION(comp, id);
-	if (!has_interface(c, IF_SWAPABLE_MEMORY) || length > SWAP_CAPACITY || length > p->sector_size * p->sector_count)
+	if (!swap_fits(c, p, length))
 		END(DEV_ERR_ARGUMENT);
 	memcpy(c->swap, p->data, length);
 	END(DEV_OK);
@@ -557,14 +563,6 @@ uint8_t dev_set_report(uint8_t comp, int on)
 		END(DEV_ERR_COMPONENT);
 	c->reporting = on ? 1 : 0;
 	END(DEV_OK);
-}
-
-int dev_is_reporting(uint8_t comp)
-{
-	dev_lock();
-	int on = comp < COMPONENTS && components[comp].reporting;
-	dev_unlock();
-	return on;
 }
 
 uint32_t dev_next_polling_data(uint8_t comp, uint8_t *data)

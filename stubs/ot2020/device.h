@@ -87,9 +87,8 @@ uint8_t dev_polling_components(uint8_t comp, uint8_t capacity, uint8_t *data, ui
 uint8_t dev_get_polling_status(uint8_t comp, uint8_t *status);
 uint8_t dev_set_polling_status(uint8_t comp, uint8_t status);
 uint8_t dev_set_report(uint8_t comp, int on);
-/* Whether a component reports; if so, makes its next polling data (one image or one sound-wave
- * frame) into data, which holds at least the polling size, and returns its length. */
-int dev_is_reporting(uint8_t comp);
+/* If a component reports, makes its next polling data (one image or one sound-wave frame) into
+ * data, which holds at least the polling size, and returns its length; otherwise returns 0. */
 uint32_t dev_next_polling_data(uint8_t comp, uint8_t *data);
 uint8_t dev_component_total(void);
 

@@ -279,10 +279,10 @@ static void *reporter(void *unused)
 		for (int i = 0; i < MAX_RECEIVINGS; i++)
 			open |= receivings[i].used;
 		for (uint8_t comp = 0; comp < dev_component_total() && open; comp++) {
-			if (!dev_is_reporting(comp))
+			uint32_t length = dev_next_polling_data(comp, data);
+			if (length == 0)
 				continue;
 			reporting = 1;
-			uint32_t length = dev_next_polling_data(comp, data);
 			for (int i = 0; i < MAX_RECEIVINGS; i++)
 				if (receivings[i].used && receivings[i].polling_data)
 					receivings[i].polling_data(receivings[i].destination, data, length);

@@ -470,29 +470,34 @@ static void *reporter(void *unused)
 	}
 }
 
+/* Whether feature reports can go through this handle; if not, says why. */
+static int feature_handle(void *handle)
+{
+	if (!open_fifo)
+		return fail(ERROR_DEVICE_NOT_CONNECTED);
+	return device_of(handle) == OT2020_DEVICE || fail(ERROR_INVALID_HANDLE);
+}
+
+/* Whether a request has the report id, prefix, payload length and XOR checksum of the protocol. */
+static int valid_request(const uint8_t *report, int32_t length)
+{
+	if (length != REPORT_LENGTH || report[0] != REPORT_ID || report[1] != 0xCC || report[6] > REPORT_LENGTH - 10 || report[7] || report[8] || report[9])
+		return fail(ERROR_INVALID_PARAMETER);
+	uint8_t sum = 0;
+	for (int i = 3; i < 10 + report[6]; i++)
+		sum ^= report[i];
+	return sum == report[2] || fail(ERROR_GEN_FAILURE);
+}
+
 EXPORT uint8_t HidD_SetFeature(void *handle, const uint8_t *report, int32_t length)
 {
-	int ok = 0;
 	pthread_mutex_lock(&mutex);
-	if (!open_fifo)
-		fail(ERROR_DEVICE_NOT_CONNECTED);
-	else if (device_of(handle) != OT2020_DEVICE)
-		fail(ERROR_INVALID_HANDLE);
-	else if (length != REPORT_LENGTH || report[0] != REPORT_ID || report[1] != 0xCC || report[6] > REPORT_LENGTH - 10 || report[7] || report[8] || report[9])
-		fail(ERROR_INVALID_PARAMETER);
-	else {
-		uint8_t sum = 0;
-		for (int i = 3; i < 10 + report[6]; i++)
-			sum ^= report[i];
-		if (sum != report[2])
-			fail(ERROR_GEN_FAILURE);
-		else {
-			answer(report);
-			ok = 1;
-			if (!reporter_running) {
-				pthread_t thread;
-				reporter_running = pthread_create(&thread, 0, reporter, 0) == 0 && pthread_detach(thread) == 0;
-			}
+	int ok = feature_handle(handle) && valid_request(report, length);
+	if (ok) {
+		answer(report);
+		if (!reporter_running) {
+			pthread_t thread;
+			reporter_running = pthread_create(&thread, 0, reporter, 0) == 0 && pthread_detach(thread) == 0;
 		}
 	}
 	pthread_mutex_unlock(&mutex);
@@ -501,20 +506,13 @@ EXPORT uint8_t HidD_SetFeature(void *handle, const uint8_t *report, int32_t leng
 
 EXPORT uint8_t HidD_GetFeature(void *handle, uint8_t *report, int32_t length)
 {
-	int ok = 0;
 	pthread_mutex_lock(&mutex);
-	if (!open_fifo)
-		fail(ERROR_DEVICE_NOT_CONNECTED);
-	else if (device_of(handle) != OT2020_DEVICE)
-		fail(ERROR_INVALID_HANDLE);
-	else if (length < REPORT_LENGTH || report[0] != REPORT_ID)
-		fail(ERROR_INVALID_PARAMETER);
-	else if (!reply_pending)
-		fail(ERROR_GEN_FAILURE);
-	else {
+	int ok = feature_handle(handle)
+		&& ((length >= REPORT_LENGTH && report[0] == REPORT_ID) || fail(ERROR_INVALID_PARAMETER))
+		&& (reply_pending || fail(ERROR_GEN_FAILURE));
+	if (ok) {
 		memcpy(report, reply, REPORT_LENGTH);
 		reply_pending = 0;
-		ok = 1;
 	}
 	pthread_mutex_unlock(&mutex);
 	return (uint8_t)ok;

@@ -36,7 +36,7 @@ namespace Analyzer.Tests
                 form.Show();
                 return form;
             });
-            Ui.WaitFor(() => Ui.Find<StatusStrip>(window).Items[0].Text.EndsWith(": Ready") && window.Providers.Items.Count > 0);
+            Ui.WaitFor(() => Ui.Status(window).EndsWith(": Ready") && window.Providers.Items.Count > 0);
             return window;
         }
 
@@ -49,8 +49,6 @@ namespace Analyzer.Tests
         {
             Ui.Run(() => Close());
         }
-
-        public static string Status(Form form) => Ui.Status(form);
     }
 
     /// <summary>
@@ -189,9 +187,9 @@ namespace Analyzer.Tests
             var leaving = AddCounting(window, true);
             window.Select(window.Providers, "Ot2020 device (live)");
             Ui.Run(() => window.StartButton.PerformClick());
-            Assert.EndsWith(": Started", Window.Status(window));
+            Assert.EndsWith(": Started", Ui.Status(window));
             Ui.WaitFor(() => staying.Count >= 2 && leaving.Count >= 2);
-            Assert.Contains("128x32 images", Window.Status(window));
+            Assert.Contains("128x32 images", Ui.Status(window));
             var meta = Assert.Single(staying.Setting.Data);
             Assert.Equal(4096u, meta.FrameSize);
             Assert.Equal(128, Assert.IsType<ImageSetting>(meta.Setting).Width);
@@ -203,7 +201,7 @@ namespace Analyzer.Tests
             Assert.Equal(1, leaving.Activated);
 
             Ui.Run(() => window.StopButton.PerformClick());
-            Assert.EndsWith(": Stopped", Window.Status(window));
+            Assert.EndsWith(": Stopped", Ui.Status(window));
             Assert.Equal(new object[] { staying }, Chain(window));
             Assert.Equal(1, leaving.Stopped);
             var count = staying.Count;
@@ -226,7 +224,7 @@ namespace Analyzer.Tests
                 SetFileName(window.CreatorPanel, " ");
                 Ui.Post(() => window.Add.PerformClick());
                 Ui.Answer(DialogResult.OK);
-                Ui.WaitFor(() => Window.Status(window).EndsWith(": Null path."));
+                Ui.WaitFor(() => Ui.Status(window).EndsWith(": Null path."));
                 Assert.Empty(Chain(window));
 
                 SetFileName(window.CreatorPanel, path);
