@@ -2,7 +2,8 @@
  * Stand-in for the native AIBar API (AIBarAPI.dll; libAIBarAPI.so here) and the touch bar behind
  * it, as Gardenor.AIBar's Interop imports it (Cdecl, Windows BOOL as int). One simulated bar is
  * plugged: Initialize reports it from the bar's thread, which then sends a 26-byte touch report
- * of a moving touch every 10 ms while a data callback is registered.
+ * of a moving touch every 10 ms while a data callback is registered. Each session plugs the bar
+ * under a handle of its own, never handed out before; a handle of an ended session is unknown.
  * Two calls exist for tests only and nothing in Gardenor.AIBar calls them:
  * StandInAIBarSendReport (the bar sends the given bytes) and StandInAIBarUnplug.
  */
@@ -23,6 +24,7 @@ typedef void (*removed_t)(void *handle);
 typedef void (*data_t)(void *handle, const uint8_t *data, int32_t length);
 
 typedef struct {
+	void *handle;
 	int plugged;
 	uint8_t simulate_touch_screen;
 	removed_t removed;
@@ -35,10 +37,16 @@ static bar_t bar;
 static arrival_t arrival;
 static int running;
 static pthread_t thread;
+static uintptr_t sessions;
+
+static int is_bar(void *handle)
+{
+	return handle && handle == bar.handle;
+}
 
 static bar_t *find(void *handle)
 {
-	return handle == &bar && bar.plugged ? &bar : 0;
+	return is_bar(handle) && bar.plugged ? &bar : 0;
 }
 
 /* One frame of the moving touch: finger 0 slides along the bar, finger 1 is up. */
@@ -62,7 +70,7 @@ static void *run(void *unused)
 	(void)unused;
 	pthread_mutex_lock(&mutex);
 	if (running && arrival)
-		arrival(&bar);
+		arrival(bar.handle);
 	pthread_mutex_unlock(&mutex);
 	for (;;) {
 		usleep(10000);
@@ -74,7 +82,7 @@ static void *run(void *unused)
 		if (bar.plugged && bar.data) {
 			bar.frame++;
 			make_report(&bar, report);
-			bar.data(&bar, report, REPORT_LENGTH);
+			bar.data(bar.handle, report, REPORT_LENGTH);
 		}
 		pthread_mutex_unlock(&mutex);
 	}
@@ -89,7 +97,7 @@ EXPORT int InitializAIBarAPI(int owner_type, arrival_t arrival_notify)
 	int started = !running;
 	if (started) {
 		arrival = arrival_notify;
-		bar = (bar_t){ .plugged = 1 };
+		bar = (bar_t){ .handle = (void *)++sessions, .plugged = 1 };
 		running = pthread_create(&thread, 0, run, 0) == 0;
 	}
 	pthread_mutex_unlock(&mutex);
@@ -118,7 +126,7 @@ EXPORT int RegisterAIBarRemovedNotify(void *handle, removed_t removed_notify)
 EXPORT void UnregisterAIBarRemovedNotify(void *handle)
 {
 	pthread_mutex_lock(&mutex);
-	if (handle == &bar)
+	if (is_bar(handle))
 		bar.removed = 0;
 	pthread_mutex_unlock(&mutex);
 }
@@ -131,7 +139,7 @@ EXPORT int RegisterAIBarDataReceivedNotify(void *handle, data_t data_received)
 EXPORT void UnregisterAIBarDataReceivedNotify(void *handle)
 {
 	pthread_mutex_lock(&mutex);
-	if (handle == &bar)
+	if (is_bar(handle))
 		bar.data = 0;
 	pthread_mutex_unlock(&mutex);
 }
@@ -180,7 +188,7 @@ EXPORT int StandInAIBarSendReport(void *handle, const uint8_t *data, int32_t len
 {
 	int sent = 0;
 	pthread_mutex_lock(&mutex);
-	if (handle == &bar && bar.data) {
+	if (is_bar(handle) && bar.data) {
 		bar.data(handle, data, length);
 		sent = 1;
 	}

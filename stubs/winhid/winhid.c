@@ -70,6 +70,7 @@ typedef int (*open_fifo_t)(void);
 static pthread_mutex_t mutex = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
 static open_fifo_t open_fifo; /* set while the Ot2020 HID device is plugged in */
 static int open_fds[MAX_OPEN], opened, exclusive, reporter_running;
+static pthread_t reporter_thread; /* joined by StandInHidUnplug */
 static uint8_t reply[REPORT_LENGTH];
 static int reply_pending;
 static __thread uint32_t last_error;
@@ -450,7 +451,6 @@ static void *reporter(void *unused)
 		usleep(20000);
 		pthread_mutex_lock(&mutex);
 		if (!open_fifo) {
-			reporter_running = 0;
 			pthread_mutex_unlock(&mutex);
 			return 0;
 		}
@@ -495,10 +495,8 @@ EXPORT uint8_t HidD_SetFeature(void *handle, const uint8_t *report, int32_t leng
 	int ok = feature_handle(handle) && valid_request(report, length);
 	if (ok) {
 		answer(report);
-		if (!reporter_running) {
-			pthread_t thread;
-			reporter_running = pthread_create(&thread, 0, reporter, 0) == 0 && pthread_detach(thread) == 0;
-		}
+		if (!reporter_running)
+			reporter_running = pthread_create(&reporter_thread, 0, reporter, 0) == 0;
 	}
 	pthread_mutex_unlock(&mutex);
 	return (uint8_t)ok;
@@ -535,6 +533,7 @@ EXPORT void StandInHidSendInputReport(const uint8_t *report)
 	pthread_mutex_unlock(&mutex);
 }
 
+/* Unplugs the device and returns once its reporter thread has ended. */
 EXPORT void StandInHidUnplug(void)
 {
 	pthread_mutex_lock(&mutex);
@@ -544,5 +543,9 @@ EXPORT void StandInHidUnplug(void)
 	reply_pending = 0;
 	for (uint8_t comp = 0; comp < dev_component_total(); comp++)
 		dev_set_report(comp, 0);
+	int stop = reporter_running;
+	reporter_running = 0;
 	pthread_mutex_unlock(&mutex);
+	if (stop)
+		pthread_join(reporter_thread, 0);
 }

@@ -76,6 +76,8 @@ namespace Devices.Tests
         public void TouchReportsAreDecodedOthersDroppedAndRemovalReleasesTheCallbacks()
         {
             var device = Start();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             try
             {
                 var packets = new List<HidReportHhCustom0Packet>();
