@@ -444,6 +444,9 @@ namespace Galdetix.Controls
 					if (action != null) {
 						action();
 					}
+					lock (this.threadLock) {
+						this.isThreadRunning = false;
+					}
 				}
 				catch (ThreadAbortException) {
 				}
@@ -456,7 +459,10 @@ namespace Galdetix.Controls
 			};
 			this.thread = new Thread(start) { IsBackground = true };
 			this.SetStatus(Status.Busy);
-			this.thread.Start(process);
+			lock (this.threadLock) {
+				this.thread.Start(process);
+				this.isThreadRunning = true;
+			}
 			return true;
 		}
 		/// <summary>

@@ -253,7 +253,7 @@ namespace Ot2020.Sdk.Net
                 while (received < length)
                 {
                     uint dataCount;
-                    var result = Invoker.Ot2020GetImageData.Invoke(handle, index, received, path.MaxInDataContentSize, ps.Ptr, out dataCount);
+                    var result = Invoker.Ot2020GetImageData.Invoke(handle, index, received, Math.Min(path.MaxInDataContentSize, length - received), ps.Ptr, out dataCount);
                     Ot2020Exception.Check(result);
                     ps.DumpTo(vs, (int)received, (int)dataCount);
                     received += dataCount;
@@ -587,13 +587,13 @@ namespace Ot2020.Sdk.Net
         {
             var buffer = new byte[length];
             ushort get = 0;
-            // The swap is read from position get onward, asking each time for everything still
-            // missing.
+            // The swap is read from position offset + get onward, asking each time for everything
+            // still missing.
             while (get < length)
             {
                 var remain = (ushort)(length - get);
                 using var response = new SmartPtr(remain);
-                var result = Invoker.Ot2020SwapRead.Invoke(handle, index, get, remain, response.Ptr, out ushort responseLength);
+                var result = Invoker.Ot2020SwapRead.Invoke(handle, index, (ushort)(offset + get), remain, response.Ptr, out ushort responseLength);
                 Ot2020Exception.Check(result);
                 // A zero-length answer ends the loop early. The returned array then keeps zeros
                 // past what was read.

@@ -28,6 +28,8 @@ namespace Analyzer.Tests
 #pragma warning disable 612, 618
         public void Progress(uint value, uint total) => SetProgress(value, total);
         public bool Legacy(Action<int> action, int parameter) => ProcessBackground(action, parameter);
+        public bool Legacy(ThreadStart process) => ProcessBackground(process);
+        public void AbortLegacy() => AbortBackgroundProcessing();
         public bool LegacyRunning => IsBackgroundProcessing;
 #pragma warning restore 612, 618
         public bool Background(Func<int, int> process, int parameter, Action<int> callback) => RunOnBackgroundThread(new Function<int, int>(process), parameter, callback);
@@ -151,6 +153,10 @@ namespace Analyzer.Tests
                 gate.Set();
                 Ui.WaitFor(() => !form.LegacyRunning);
                 Assert.Equal(7, seen);
+                Assert.Equal("Idle", Ui.Run(() => form.Statuses.Last()));
+                Assert.True(Ui.Run(() => form.Legacy(() => Thread.Sleep(60000))));
+                Ui.Run(() => form.AbortLegacy());
+                Ui.WaitFor(() => !form.LegacyRunning, 5000);
                 Assert.Equal("Idle", Ui.Run(() => form.Statuses.Last()));
 
                 Assert.True(Ui.Run(() => form.Legacy(p => throw new InvalidOperationException("outer", new Exception("inner")), 0)));

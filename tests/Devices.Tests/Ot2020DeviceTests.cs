@@ -74,6 +74,7 @@ namespace Devices.Tests
                 var first = device.GetImage(Camera, 4096, (value, total) => progress.Add(value));
                 var chunks = Enumerable.Range(1, 73).Select(i => (uint)(i * 56)).Concat(new[] { 4096u });
                 Assert.Equal(chunks, progress);
+                Assert.Equal(first.Take(1000), device.GetImage(Camera, 1000));
 
                 var result = device.ExchangeImageResult(Camera);
                 var peak = Array.IndexOf(first, first.Max());
@@ -171,6 +172,7 @@ namespace Devices.Tests
                 var progress = new List<uint>();
                 Assert.Equal(parameter, device.SwapRead(Camera, 0, size, (value, total) => progress.Add(value)));
                 Assert.Equal(new uint[] { 32 }, progress);
+                Assert.Equal(parameter.Skip(4).Take(4), device.SwapRead(Camera, 4, 4));
                 Assert.Equal(100, device.SwapRead(Camera, 0, 100).Length);
             }
         }
