@@ -154,7 +154,9 @@ namespace Analyzer.Tests
                 Ui.WaitFor(() => !form.LegacyRunning);
                 Assert.Equal(7, seen);
                 Assert.Equal("Idle", Ui.Run(() => form.Statuses.Last()));
-                Assert.True(Ui.Run(() => form.Legacy(() => Thread.Sleep(60000))));
+                var started = new ManualResetEventSlim();
+                Assert.True(Ui.Run(() => form.Legacy(() => { started.Set(); Thread.Sleep(60000); })));
+                Assert.True(started.Wait(5000));
                 Ui.Run(() => form.AbortLegacy());
                 Ui.WaitFor(() => !form.LegacyRunning, 5000);
                 Assert.Equal("Idle", Ui.Run(() => form.Statuses.Last()));
