@@ -118,7 +118,7 @@ namespace Ot2020.Sdk.Net
             }
             else
             {
-                return buffer.Dump();
+                return buffer.Dump(0, bytesWritten);
             }
         }
 
@@ -255,6 +255,12 @@ namespace Ot2020.Sdk.Net
                     uint dataCount;
                     var result = Invoker.Ot2020GetImageData.Invoke(handle, index, received, Math.Min(path.MaxInDataContentSize, length - received), ps.Ptr, out dataCount);
                     Ot2020Exception.Check(result);
+                    // A zero-length answer ends the loop early, as in SwapRead. The returned array
+                    // then keeps zeros past what was received.
+                    if (dataCount == 0)
+                    {
+                        break;
+                    }
                     ps.DumpTo(vs, (int)received, (int)dataCount);
                     received += dataCount;
                     progress?.Invoke(received, length);
@@ -446,6 +452,11 @@ namespace Ot2020.Sdk.Net
                     // Only the bytes reported as read are copied, at the region's base plus the
                     // local offset.
                     buffer.DumpTo(value, i * regionSize + offset, read);
+                    // A zero-length answer ends this region early, as in SwapRead.
+                    if (read == 0)
+                    {
+                        break;
+                    }
                     offset += read;
                 }
             }
@@ -483,7 +494,7 @@ namespace Ot2020.Sdk.Net
             // write units. A limit of 64 with a unit of 8 gives 56.
             var blockLength = (ushort)((pathInformation[index].MaxOutSetContentSize - 8) / writeUnitSize * writeUnitSize);
 
-            ushort offset = 0;
+            var offset = 0;
             while (offset < value.Length)
             {
                 // The flat offset is split into a region index and an offset inside that region.
@@ -492,11 +503,11 @@ namespace Ot2020.Sdk.Net
                 var i = (ushort)(offset / regionSize);
                 var localOffet = (ushort)(offset % regionSize);
                 localOffet = (ushort)(localOffet / writeUnitSize * writeUnitSize);
-                offset = (ushort)(i * regionSize + localOffet);
+                offset = i * regionSize + localOffet;
                 // A chunk never crosses a region end or the data end, and is then capped at
                 // blockLength. With 1000-byte regions and 56-byte blocks, a region is written in
                 // 17 full chunks plus a 48-byte tail.
-                var length = Math.Min((ushort)(regionSize - localOffet), (ushort)(value.Length - offset));
+                var length = (ushort)Math.Min(regionSize - localOffet, value.Length - offset);
                 if (length > blockLength)
                 {
                     length = blockLength;
@@ -507,7 +518,7 @@ namespace Ot2020.Sdk.Net
                 result = Invoker.Ot2020DataPartitionWrite.Invoke(handle, index, id, i, localOffet, length, buffer.Ptr);
                 Ot2020Exception.Check(result);
                 offset += length;
-                progress?.Invoke(offset, (uint)value.Length);
+                progress?.Invoke((uint)offset, (uint)value.Length);
             }
         }
 
@@ -694,7 +705,8 @@ namespace Ot2020.Sdk.Net
         public byte GetDeviceTag(byte index)
         {
             byte tag;
-            Invoker.Ot2020GetDeviceTag.Invoke(handle, index, out tag);
+            var result = Invoker.Ot2020GetDeviceTag.Invoke(handle, index, out tag);
+            Ot2020Exception.Check(result);
             return tag;
         }
 

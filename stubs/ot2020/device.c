@@ -20,8 +20,8 @@
 typedef struct {
 	uint8_t id, purpose;
 	uint16_t sector_size, sector_count, word_size;
-	uint8_t data[4 * 128];
-	uint8_t dirty[4];
+	uint8_t data[72 * 1024];
+	uint8_t dirty[72];
 } partition_t;
 
 typedef struct {
@@ -87,6 +87,8 @@ static void initialize(void)
 		defaults(c);
 	}
 	partition(&components[0].partitions[0], 1, PURPOSE_TOUCH_SCREEN_LAYOUT, 128, 4, 4);
+	/* A data partition with no purpose that holds more than 64 KiB. */
+	partition(&components[0].partitions[1], 5, 0, 1024, 72, 4);
 	partition(&components[1].partitions[0], 2, PURPOSE_IMAGE_CALIBRATING, 128, 2, 4);
 	partition(&components[1].partitions[1], 3, PURPOSE_IMAGE_PROCESSOR_PARAMETER, 64, 2, 4);
 	partition(&components[2].partitions[0], 4, PURPOSE_SOUND_WAVE_PROCESSOR_PARAMETER, 128, 1, 2);

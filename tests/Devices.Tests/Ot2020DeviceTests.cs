@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Ot2020.Sdk.Net;
 using Ot2020.Sdk.Net.Exceptions;
 using Ot2020.Sdk.Net.Types;
@@ -21,6 +22,16 @@ namespace Devices.Tests
         private static DeviceManager Open()
         {
             return DeviceManager.Create(Assert.Single(DeviceManager.Enumerate()));
+        }
+
+        /// <summary>
+        /// Runs a call that must end within 30 s, and returns its result.
+        /// </summary>
+        internal static T Within<T>(Func<T> call)
+        {
+            var task = Task.Run(call);
+            Assert.True(task.Wait(30000), "the call did not end");
+            return task.Result;
         }
 
         [Fact]
@@ -75,6 +86,8 @@ namespace Devices.Tests
                 var chunks = Enumerable.Range(1, 73).Select(i => (uint)(i * 56)).Concat(new[] { 4096u });
                 Assert.Equal(chunks, progress);
                 Assert.Equal(first.Take(1000), device.GetImage(Camera, 1000));
+                // past the image's 4096 bytes the device answers nothing
+                Assert.Equal(first.Concat(new byte[904]), Within(() => device.GetImage(Camera, 5000)));
 
                 var result = device.ExchangeImageResult(Camera);
                 var peak = Array.IndexOf(first, first.Max());
@@ -145,6 +158,11 @@ namespace Devices.Tests
                 Assert.Equal(50, rest);
 
                 Assert.Throws<ArgumentOutOfRangeException>(() => device.WriteDataPartition(Camera, id, new byte[257]));
+
+                // partition 5 holds 72 KiB, more than a 16-bit offset reaches
+                var large = Enumerable.Range(0, 70000).Select(i => (byte)(i * 7 + i / 256)).ToArray();
+                Within(() => { device.WriteDataPartition(Root, 5, large); return true; });
+                Assert.Equal(large, device.ReadDataPartition(Root, 5).Take(large.Length));
             }
         }
 
