@@ -121,8 +121,8 @@ namespace AIBarDeviceManager
         }
 
         /// <summary>
-        /// Each completed read immediately queues the next one. An IOException or cancellation ends
-        /// the loop for good, with no error raised.
+        /// Each completed read immediately queues the next one. An IOException, cancellation or
+        /// the disposed stream ends the loop for good, with no error raised.
         /// </summary>
         private void ReadCompleted(IAsyncResult ar)
         {
@@ -137,6 +137,9 @@ namespace AIBarDeviceManager
 
             }
             catch (OperationCanceledException)
+            {
+            }
+            catch (ObjectDisposedException)
             {
             }
         }
@@ -306,13 +309,17 @@ namespace AIBarDeviceManager
 
         
         /// <summary>
-        /// Frees the preparse data and closes the handle once; later calls do nothing and
-        /// GetFeature/SetFeature then throw.
+        /// Disposes the stream, frees the preparse data and closes the handle once; later calls do
+        /// nothing and GetFeature/SetFeature then throw.
         /// </summary>
         private void Dispose(bool disposing)
         {
             if (!disposedValue)
             {
+                if (disposing)
+                {
+                    _DeviceStream.Dispose();
+                }
                 WindowsAPI.FreePreparseData(_DeviceInfo.PreparseData);
                 WindowsAPI.CloseHandle(_DeviceInfo.DeviceHandle);
 
@@ -919,11 +926,15 @@ namespace AIBarDeviceManager
                         return false;
                     }
                     System.Array.Copy(temp, 0, data, totalSectorIndex * sectorSize + offset, actualLength);
-                    // If the device returns a length of 0 this loop never advances.
+                    // A length of 0 would never advance this loop, so it fails the read.
+                    if (actualLength == 0)
+                    {
+                        return false;
+                    }
                     offset += actualLength;
                 }
             }
-            SetDiagnosis(index, true);
+            SetDiagnosis(index, false);
             return true;
         }
         /// <summary>
@@ -1260,8 +1271,7 @@ namespace AIBarDeviceManager
             // Chunk limit is the outbound content size minus 8, rounded down to whole words,
             // leaving room for the write header.
             UInt16 maxSectorContentSize = (UInt16)((pathInformation.MaxOutSetContentSize - 8) / wordSize * wordSize);
-            // Offset is 16-bit, so data of 65536 bytes or more cannot be addressed.
-            UInt16 offset = 0;
+            int offset = 0;
             while (offset < value.Length)
             {
                 UInt16 selectorIndex = (UInt16)(offset / sectorSize);
@@ -1269,7 +1279,7 @@ namespace AIBarDeviceManager
                 // Start of each chunk is aligned down to a word boundary inside its sector, and no
                 // chunk crosses a sector end.
                 columnIndex = (UInt16)(columnIndex / wordSize * wordSize);
-                offset = (UInt16)(selectorIndex * sectorSize + columnIndex);
+                offset = selectorIndex * sectorSize + columnIndex;
                 UInt16 length = (UInt16)Math.Min(sectorSize - columnIndex, value.Length - offset);
                 if (length > maxSectorContentSize)
                 {

@@ -128,6 +128,14 @@ namespace Devices.Tests
                 Assert.Equal(512, read.Length);
                 Assert.Equal(data, read.Take(300));
                 Assert.All(read.Skip(300), b => Assert.Equal(0xFF, b));
+                Assert.True(device.GetDiagnosis(Root, out var diagnosis));
+                Assert.False(diagnosis);
+
+                // partition 5 holds 72 KiB, more than a 16-bit offset reaches
+                var large = Enumerable.Range(0, 70000).Select(i => (byte)(i * 7 + i / 256)).ToArray();
+                Assert.True(Ot2020DeviceTests.Within(() => device.WriteDataPartition(Root, 5, large)));
+                Assert.True(device.ReadDataPartition(Root, 5, out var largeRead));
+                Assert.Equal(large, largeRead.Take(large.Length));
 
                 Assert.False(device.WriteDataPartition(Root, id, new byte[513]));
                 Assert.False(device.ReadDataPartition(Root, 77, out _));
