@@ -83,6 +83,7 @@ namespace Galdetix.Helpers
                 // read would fail with a generic read error.
                 if (fileSize < headerSize)
                 {
+                    fileStream.Dispose();
                     throw new FileRecordHelperException("File size checking failed.");
                 }
 
@@ -92,6 +93,7 @@ namespace Galdetix.Helpers
 
                 if (!CheckHeader(header, extension, fileStream))
                 {
+                    fileStream.Dispose();
                     throw new FileRecordHelperException("File header checking failed.");
                 }
 

@@ -139,11 +139,11 @@ namespace Galdetix.Helpers
                 }
 
                 // Names not ending in ".so" become "lib<name>.so", the usual Unix naming, so
-                // callers can pass a bare name such as "foo".
-                var file = Path.GetFileName(libName);
+                // callers can pass a bare name such as "foo"; a folder in the name is kept.
+                var file = libName;
                 if (!libName.EndsWith(".so"))
                 {
-                    file = string.Format("lib{0}.so", file);
+                    file = Path.Combine(Path.GetDirectoryName(libName), string.Format("lib{0}.so", Path.GetFileName(libName)));
                 }
                 if (!LoadFile(file))
                 {
@@ -194,9 +194,10 @@ namespace Galdetix.Helpers
                                         RedirectStandardError = true,
                                         CreateNoWindow = true
                                     };
-                var process = System.Diagnostics.Process.Start(startInfo);
+                using var process = System.Diagnostics.Process.Start(startInfo);
                 process.WaitForExit();
-                return process.StandardOutput.ReadLine();
+                // No output gives an empty folder name, so the fallback path is the file name.
+                return process.StandardOutput.ReadLine() ?? string.Empty;
             }
 
             private bool LoadFile(string fileName)

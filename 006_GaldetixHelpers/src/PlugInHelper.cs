@@ -24,11 +24,13 @@ namespace Galdetix.Helpers
         {
             if (path != null && !pathes.Contains(path))
             {
-                // Dependencies are looked for as name.dll in the same folder as the plug-ins.
+                // Dependencies are looked for as name.dll in the same folder as the plug-ins. A
+                // name not there gives null, so other handlers and lookups still get their turn.
                 ResolveEventHandler handler = new ResolveEventHandler((sender, args) =>
                 {
                     AssemblyName name = new AssemblyName(args.Name);
-                    return Assembly.LoadFrom(Path.Combine(path, $"{name.Name}.dll"));
+                    string file = Path.Combine(path, $"{name.Name}.dll");
+                    return File.Exists(file) ? Assembly.LoadFrom(file) : null;
                 });
 
                 AppDomain.CurrentDomain.AssemblyResolve += handler;
@@ -156,7 +158,8 @@ namespace Galdetix.Helpers
                 ResolveEventHandler handler = new ResolveEventHandler((sender, args) =>
                 {
                     AssemblyName name = new AssemblyName(args.Name);
-                    return Assembly.LoadFrom(Path.Combine(path, $"{name.Name}.dll"));
+                    string file = Path.Combine(path, $"{name.Name}.dll");
+                    return File.Exists(file) ? Assembly.LoadFrom(file) : null;
                 });
 
                 AppDomain.CurrentDomain.AssemblyResolve += handler;

@@ -54,11 +54,11 @@ namespace Galdetix.Helpers
         /// <summary>
         /// Items still queued are dropped, not processed. Join waits for the item currently
         /// running, so Dispose must not be called from inside the process action or it deadlocks.
-        /// The finalizer path does nothing.
+        /// The finalizer path and a second Dispose do nothing.
         /// </summary>
         private void Dispose(bool isDisposing)
         {
-            if (isDisposing)
+            if (isDisposing && !isDisposed)
             {
                 isDisposed = true;
                 lock (queueLock)

@@ -50,8 +50,7 @@ namespace Galdetix.Helpers
         }
 
         /// <summary>
-        /// startIndex is an offset into the returned array, not into the unmanaged buffer; the copy
-        /// always starts at the buffer's first byte.
+        /// Returns length bytes of the unmanaged buffer, starting at its byte startIndex.
         /// </summary>
         public byte[] Dump(int startIndex, int length)
         {
@@ -60,7 +59,7 @@ namespace Galdetix.Helpers
                 return null;
             }
             var bytes = new byte[length];
-            Marshal.Copy(value, bytes, startIndex, length);
+            Marshal.Copy(IntPtr.Add(value, startIndex), bytes, 0, length);
             return bytes;
         }
 

@@ -26,7 +26,9 @@ namespace Galdetix.Helpers
             // means the level has not started yet.
             int[] indexs = new int[MAX_NESTED_LEVEL];
             FieldInfo[][] fields = new FieldInfo[MAX_NESTED_LEVEL][];
+            Type[] types = new Type[MAX_NESTED_LEVEL];
             fields[0] = type.GetFields();
+            types[0] = type;
 
             write($"{type.Name}\r\n");
 
@@ -58,12 +60,13 @@ namespace Galdetix.Helpers
                         }
                     }
                     write($"  |--{fields[level][indexs[level] - 1].Name} - {fields[level][indexs[level] - 1].FieldType}\r\n");
-                    // Static fields are printed but not expanded, so a type holding a static field
-                    // of its own type does not recurse forever; instance fields of a struct's own
-                    // type cannot exist.
-                    if (!fieldType.IsPrimitive && !fields[level][indexs[level] - 1].IsStatic)
+                    // Static fields, and fields of a type already being expanded at this or an outer
+                    // level, are printed but not expanded, so a type holding a field of its own type
+                    // does not recurse forever.
+                    if (!fieldType.IsPrimitive && !fields[level][indexs[level] - 1].IsStatic && Array.IndexOf(types, fieldType, 0, level + 1) < 0)
                     {
                         fields[level + 1] = fieldType.GetFields();
+                        types[level + 1] = fieldType;
                         level++;
                     }
                 }
@@ -112,7 +115,8 @@ namespace Galdetix.Helpers
             int level = 0;
             while (level >= 0)
             {
-                if (indexs[level] >= fields[level].Length)
+                // A null reference has no leaves, so its level ends at once.
+                if (values[level] == null || indexs[level] >= fields[level].Length)
                 {
                     fields[level] = null;
                     indexs[level] = 0;
@@ -280,10 +284,15 @@ namespace Galdetix.Helpers
                                 {
                                     throw new ArgumentException();
                                 }
+                                // A null array is written as SizeConst default elements.
+                                if (array == null)
+                                {
+                                    array = Array.CreateInstance(member.FieldType.GetElementType(), marshalAsAttributes[0].SizeConst);
+                                }
                                 int[] indices = new int[array.Rank];
-                                // Steps through the elements with the first index changing fastest
-                                // and stops once every index has wrapped around.
-                                while (indices[indices.Length - 1] < array.GetLength(indices.Length - 1))
+                                // Steps through the first SizeConst elements with the first index
+                                // changing fastest and stops once every index has wrapped around.
+                                for (int count = 0; count < marshalAsAttributes[0].SizeConst && indices[indices.Length - 1] < array.GetLength(indices.Length - 1); count++)
                                 {
                                     object value = array.GetValue(indices);
                                     StructureToBytes(value, bytes, ref index);

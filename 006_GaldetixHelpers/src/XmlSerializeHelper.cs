@@ -48,9 +48,8 @@ namespace Galdetix.Helpers
 
         public static string Serialize(object o)
         {
-            // Strings use the system default code page both ways, so text written on one machine
-            // may read differently on another with a different code page.
-            Encoding encoding = Encoding.Default;
+            // XmlSerializer writes UTF-8, so strings are decoded and encoded as UTF-8 both ways.
+            Encoding encoding = Encoding.UTF8;
             using (MemoryStream ms = new MemoryStream())
             {
                 WriteToStream(o, ms);
@@ -61,7 +60,7 @@ namespace Galdetix.Helpers
 
         public static string SerializeAsStatement<T>(T o)
         {
-            Encoding encoding = Encoding.Default;
+            Encoding encoding = Encoding.UTF8;
             using (MemoryStream ms = new MemoryStream())
             {
                 WriteToStreamAsStatement(o, ms);
@@ -71,7 +70,7 @@ namespace Galdetix.Helpers
 
         public static T Deserialize<T>(string s)
         {
-            Encoding encoding = Encoding.Default;
+            Encoding encoding = Encoding.UTF8;
             using (MemoryStream ms = new MemoryStream(encoding.GetBytes(s)))
             {
                 ms.Seek(0, SeekOrigin.Begin);

@@ -69,6 +69,8 @@ namespace Helpers.Tests
                 var other = path + i;
                 File.WriteAllBytes(other, refused[i]);
                 Assert.Throws<FileRecordHelperException>(() => new FileRecordHelper("rec").OpenRead(other, out _));
+                // the refused file is closed again
+                File.WriteAllBytes(other, good);
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 using Galdetix.Helpers;
@@ -43,6 +44,19 @@ namespace Helpers.Tests
             Assert.Equal(5, Bound.Add(2, 3));
             Assert.Equal(6, Bound.HelpersTestMultiply(2, 3));
             Assert.Equal(-4, Bound.Negate(4));
+
+            // a name with a folder is looked for in that folder
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            try
+            {
+                File.Copy(Path.Combine(Path.GetDirectoryName(typeof(Bound).Assembly.Location), "libHelpersTest.so"), Path.Combine(folder, "libHelpersTestCopy.so"));
+                NativeLibraryLoader.Assign(typeof(Bound), Path.Combine(folder, "HelpersTestCopy"));
+                Assert.Equal(5, Bound.Add(2, 3));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         [Fact]
@@ -61,6 +75,7 @@ namespace Helpers.Tests
                 Assert.Equal(3, ptr.Size);
                 Assert.Equal(new byte[] { 2, 3, 4 }, ptr.Dump());
                 Assert.Equal(new byte[] { 2, 3 }, ptr.Dump(0, 2));
+                Assert.Equal(new byte[] { 3, 4 }, ptr.Dump(1, 2));
                 var destination = new byte[5];
                 ptr.DumpTo(destination, 2, 3);
                 Assert.Equal(new byte[] { 0, 0, 2, 3, 4 }, destination);

@@ -3,6 +3,7 @@ using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Galdetix.Helpers;
 using Microsoft.CSharp;
 using Xunit;
@@ -18,21 +19,26 @@ namespace Helpers.Tests
         {
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);
-            var parameters = new CompilerParameters { OutputAssembly = Path.Combine(folder, "PlugIns.dll") };
-            var results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters,
+            Compile(Path.Combine(folder, "PlugIns.dll"),
                 "public class Ready : System.IDisposable { public void Dispose() { } }" +
                 "public abstract class Abstract : System.IDisposable { public void Dispose() { } }" +
                 "public class NeedsArgument : System.IDisposable { public NeedsArgument(int a) { } public void Dispose() { } }" +
                 "public class Unrelated { }");
-            Assert.False(results.Errors.HasErrors);
             File.WriteAllText(Path.Combine(folder, "Broken.dll"), "not an assembly");
             return folder;
+        }
+
+        private static void Compile(string output, string source)
+        {
+            var parameters = new CompilerParameters { OutputAssembly = output };
+            Assert.False(new CSharpCodeProvider().CompileAssemblyFromSource(parameters, source).Errors.HasErrors);
         }
 
         [Fact]
         public void TypesAndMembersAreFoundInAFolderWithProgressAndFailuresSkipped()
         {
             var folder = CreatePlugInFolder();
+            var second = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             try
             {
                 var progress = new List<int>();
@@ -45,10 +51,19 @@ namespace Helpers.Tests
 
                 var members = PlugInHelper.GetAllMembers<IDisposable>(folder, null).ToList();
                 Assert.Equal("Ready", Assert.Single(members).GetType().FullName);
+
+                // past both plug-in folders' handlers, an assembly in neither is simply not found,
+                // and one that the second folder holds resolves there
+                var dependency = "Dependency" + Guid.NewGuid().ToString("N");
+                PlugInHelper.GetAllTypes<IDisposable>(second, null);
+                Assert.Null(Type.GetType("Helper, " + dependency));
+                Compile(Path.Combine(second, dependency + ".dll"), "public class Helper { }");
+                Assert.Equal(dependency, Assembly.Load(dependency).GetName().Name);
             }
             finally
             {
                 Directory.Delete(folder, true);
+                Directory.Delete(second, true);
             }
         }
     }

@@ -57,6 +57,7 @@ namespace Helpers.Tests
             gate.Set();
             Assert.True(disposing.Join(5000));
             Assert.Equal(new[] { "running" }, processed);
+            helper.Dispose();
         }
     }
 }

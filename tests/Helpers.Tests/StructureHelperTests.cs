@@ -36,6 +36,18 @@ namespace Helpers.Tests
             public byte Tail;
         }
 
+        public struct Labelled
+        {
+            public string Name;
+            public byte A;
+        }
+
+        public class Node
+        {
+            public int Value;
+            public Node Next;
+        }
+
         private static readonly Plain plain = new Plain { A = 9, B = new short[] { 1, -2 }, C = new Inner { X = 0x01020304, S = State.On } };
 
         private static readonly byte[] plainBytes = { 9, 1, 0, 0xFE, 0xFF, 4, 3, 2, 1, 1 };
@@ -65,6 +77,10 @@ namespace Helpers.Tests
             Assert.Equal(new ushort[] { 1, 2, 3 }, back.Items);
             Assert.Equal(7, back.Tail);
 
+            value.Items = new ushort[] { 1, 2, 3, 4 };
+            Assert.Equal(bytes, StructureHelper.StructureToBytes(value));
+            value.Items = null;
+            Assert.Equal(new byte[] { 0x22, 0x11, 0, 0, 0, 0, 0, 0, 7 }, StructureHelper.StructureToBytes(value));
             value.Items = new ushort[2];
             Assert.Throws<ArgumentException>(() => StructureHelper.StructureToBytes(value));
         }
@@ -86,6 +102,19 @@ namespace Helpers.Tests
                 "p.C.X=16909060    as System.Int32\r\n" +
                 "p.C.S=On    as " + typeof(State) + "\r\n",
                 text.ToString());
+
+            // a string and a null reference have no primitive leaves
+            foreach (var name in new[] { null, "x" })
+            {
+                text.Clear();
+                StructureHelper.GetStructValueString(new Labelled { Name = name, A = 5 }, s => text.Append(s), "l");
+                Assert.Equal("l.A=5    as System.Byte\r\n", text.ToString());
+            }
+
+            // a field of the type being walked is listed, not walked again
+            tree.Clear();
+            StructureHelper.GetStructTree(typeof(Node), s => tree.Append(s));
+            Assert.Equal("Node\r\n  |--Value - System.Int32\r\n  |--Next - " + typeof(Node) + "\r\n", tree.ToString());
         }
     }
 }
