@@ -1,3 +1,5 @@
+extern alias LocalService;
+
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,6 +42,11 @@ namespace Features.Tests
             Assert.Equal(2, result[2]);
             Assert.Equal(10 * 16 + 8, BitConverter.ToUInt16(result, 4));
             Assert.Equal(3 * 16, BitConverter.ToUInt16(result, 6));
+
+            using (var blob = new LocalService::Galdetix.Helpers.SmartPtr(result))
+            {
+                Assert.Equal(result.Skip(4), blob.Dump(4, 4));
+            }
         }
 
         [Fact]

@@ -239,10 +239,10 @@ namespace Galdetix.Helpers
 				if (libName == null)
 					return false;
 				// A name without .so becomes lib<name>.so, so LocalFeature becomes
-				// libLocalFeature.so.
-				String realLibName = Path.GetFileName(libName);
+				// libLocalFeature.so; a folder in the name is kept.
+				String realLibName = libName;
 				if(!libName.EndsWith(".so")) {
-					realLibName = $"lib{realLibName}.so";
+					realLibName = Path.Combine(Path.GetDirectoryName(libName), $"lib{Path.GetFileName(libName)}.so");
 				}
 
 				if (!LoadFile(realLibName)) {
@@ -273,7 +273,7 @@ namespace Galdetix.Helpers
 
 			private static String GetArchitecture() {
 				// The architecture folder name is the first line of output from uname -i.
-				Process proc = Process.Start(new ProcessStartInfo("uname", "-i") {
+				using Process proc = Process.Start(new ProcessStartInfo("uname", "-i") {
 					UseShellExecute = false,
 					RedirectStandardInput = true,
 					RedirectStandardOutput = true,
@@ -281,7 +281,8 @@ namespace Galdetix.Helpers
 					CreateNoWindow = true
 				});
 				proc.WaitForExit();
-				return proc.StandardOutput.ReadLine();
+				// No output gives an empty folder name, so the fallback path is the file name.
+				return proc.StandardOutput.ReadLine() ?? String.Empty;
 			}
 
 			private Boolean LoadFile(String fileName) {

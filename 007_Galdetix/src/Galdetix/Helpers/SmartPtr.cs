@@ -52,15 +52,14 @@ namespace Galdetix.Helpers {
 		}
 
 		/// <summary>
-		/// startIndex is the offset in the returned array, not in the source memory. Copying always
-		/// starts at the beginning of the unmanaged block.
+		/// Returns length bytes of the unmanaged block, starting at its byte startIndex.
 		/// </summary>
 		public Byte[] Dump(Int32 startIndex, Int32 length) {
 			if (this.value == IntPtr.Zero) {
 				return null;
 			}
 			Byte[] cyp = new Byte[length];
-			Marshal.Copy(this.value, cyp, startIndex, length);
+			Marshal.Copy(IntPtr.Add(this.value, startIndex), cyp, 0, length);
 			return cyp;
 		}
 
