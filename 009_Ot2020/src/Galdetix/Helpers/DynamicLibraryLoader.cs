@@ -287,11 +287,11 @@ namespace Galdetix.Helpers
                 }
 
                 // A name not ending in .so becomes lib<name>.so, so ServiceFeature loads
-                // libServiceFeature.so.
-                string fileName = Path.GetFileName(libName);
+                // libServiceFeature.so; a folder in the name is kept.
+                string fileName = libName;
                 if (!libName.EndsWith(".so"))
                 {
-                    fileName = string.Format("lib{0}.so", fileName);
+                    fileName = Path.Combine(Path.GetDirectoryName(libName), string.Format("lib{0}.so", Path.GetFileName(libName)));
                 }
 
                 if (!LoadFile(fileName))
@@ -342,7 +342,7 @@ namespace Galdetix.Helpers
             {
                 // Runs uname -i once per process and uses its first output line as the
                 // architecture folder name.
-                Process cmd = Process.Start(new ProcessStartInfo("uname", "-i")
+                using Process cmd = Process.Start(new ProcessStartInfo("uname", "-i")
                 {
                     UseShellExecute = false,
                     RedirectStandardInput = true,
@@ -351,7 +351,8 @@ namespace Galdetix.Helpers
                     CreateNoWindow = true,
                 });
                 cmd.WaitForExit();
-                return cmd.StandardOutput.ReadLine();
+                // No output gives an empty folder name, so the fallback path is the file name.
+                return cmd.StandardOutput.ReadLine() ?? string.Empty;
             }
 
             private bool LoadFile(string fileName)
