@@ -301,13 +301,15 @@ namespace Galdetix.Controls
 			if (this.IsDisposed) {
 				return;
 			}
-			this.toolStripProgressBarMain.Value = e.ProgressPercentage;
+			// Maximum first, as a legacy SetProgress may have left it below the new value.
 			this.toolStripProgressBarMain.Maximum = 100;
+			this.toolStripProgressBarMain.Value = e.ProgressPercentage;
 		}
 
 		/// <summary>
 		/// Idle is set before the callback runs. A callback that starts another task therefore
-		/// keeps the Busy status that task sets.
+		/// keeps the Busy status that task sets. A task that threw has no output: its exception
+		/// is shown in an error box instead.
 		/// </summary>
 		private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
 			if (this.IsDisposed) {
@@ -315,6 +317,10 @@ namespace Galdetix.Controls
 			}
 			// 重置状态
 			this.SetStatus(Status.Idle);
+			if (e.Error != null) {
+				this.ShowException(e.Error);
+				return;
+			}
 			object[] result = (object[])e.Result;
 			WaitCallback completeHandler = (WaitCallback)result[0];
 			object output = result[1];
@@ -414,7 +420,12 @@ namespace Galdetix.Controls
 					this.ShowException(ex);
 				}
 				finally {
-					this.BeginInvoke(new MethodInvoker(this.OnBackgroundThreadDone));
+					// A form closed meanwhile has no handle left and nothing to clean up.
+					try {
+						this.BeginInvoke(new MethodInvoker(this.OnBackgroundThreadDone));
+					}
+					catch (InvalidOperationException) {
+					}
 				}
 			};
 			this.thread = new Thread(start) { IsBackground = true };
@@ -454,7 +465,11 @@ namespace Galdetix.Controls
 					this.ShowException(ex);
 				}
 				finally {
-					this.BeginInvoke(new MethodInvoker(this.OnBackgroundThreadDone));
+					try {
+						this.BeginInvoke(new MethodInvoker(this.OnBackgroundThreadDone));
+					}
+					catch (InvalidOperationException) {
+					}
 				}
 			};
 			this.thread = new Thread(start) { IsBackground = true };

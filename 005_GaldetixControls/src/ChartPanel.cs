@@ -107,8 +107,8 @@ namespace Galdetix.Controls
 			lock (this.thisLock)
 			{
 				// This is checked again under the lock because Dispose or a resize on another
-				// thread may have replaced the bitmap after the first check.
-				if (this.chart == null)
+				// thread may have replaced or widened the bitmap after the first check.
+				if (this.chart == null || chart0.Length < chart0StartIndex + this.chart.Width)
 				{
 					return;
 				}
@@ -162,7 +162,9 @@ namespace Galdetix.Controls
 
 			lock (this.thisLock)
 			{
-				if (this.chart == null)
+				if (this.chart == null ||
+					chart0.Length < chart0StartIndex + this.chart.Width ||
+					chart1.Length < chart1StartIndex + this.chart.Width)
 				{
 					return;
 				}
@@ -225,7 +227,7 @@ namespace Galdetix.Controls
 
 		/// <summary>
 		/// The bitmap stays 255 rows high whatever the panel height; only the width follows the
-		/// panel, one sample per column.
+		/// panel, one sample per column. A panel of zero width has no bitmap.
 		/// </summary>
 		protected override void OnSizeChanged(EventArgs e)
 		{
@@ -236,7 +238,7 @@ namespace Galdetix.Controls
 					this.chart.Dispose();
 				}
 
-				this.chart = new Bitmap(this.Width, 255, this.Width, PixelFormat.Format8bppIndexed, IntPtr.Zero);
+				this.chart = this.Width > 0 ? new Bitmap(this.Width, 255, PixelFormat.Format8bppIndexed) : null;
 				this.updatePattle();
 			}
 

@@ -28,11 +28,11 @@ namespace Galdetix.Controls
 		public void SetContent<T>(IEnumerable<KeyValuePair<string, T>> dictionary)
 		{
 			this.data.Clear();
+			this.itemListComboBox.Items.Clear();
 			if (dictionary == null)
 				return;
 			foreach (var item in dictionary)
 				this.data.Add(new KeyValuePair<string, object>(item.Key, item.Value));
-			this.itemListComboBox.Items.Clear();
 			foreach (var pair in this.data)
 				this.itemListComboBox.Items.Add(pair.Key);
 			// Selecting the first item raises SelectedItemChanged.
@@ -46,6 +46,7 @@ namespace Galdetix.Controls
 		public void ClearContent()
 		{
 			this.data.Clear();
+			this.itemListComboBox.Items.Clear();
 		}
 
 		/// <summary>

@@ -151,12 +151,13 @@ namespace Galdetix.Controls
                 //ビットマップを再生成
                 image?.Dispose();
                 // Rebuilt on each resize to keep the size equal to the SetImage length. The new
-                // bitmap needs the palette again.
-                image = new Bitmap(Width, Height, Width, PixelFormat.Format8bppIndexed, IntPtr.Zero);
+                // bitmap needs the palette again. An empty panel has no bitmap.
+                image = Width > 0 && Height > 0 ? new Bitmap(Width, Height, PixelFormat.Format8bppIndexed) : null;
 
                 //パレットを更新
                 updatePalette(image);
             }
+            base.OnSizeChanged(e);
         }
         /// <summary>
         /// Clears the bitmap under the lock, so later SetImage or paint calls return early.

@@ -136,8 +136,8 @@ namespace Galdetix.Controls
                 //ビットマップを再生成
                 image?.Dispose();
                 // Rebuilt on every resize so its size always matches the expected SetImage length.
-                // The new bitmap needs the palette reapplied.
-                image = new Bitmap(Width, Height, Width, PixelFormat.Format8bppIndexed, IntPtr.Zero);
+                // The new bitmap needs the palette reapplied. An empty panel has no bitmap.
+                image = Width > 0 && Height > 0 ? new Bitmap(Width, Height, PixelFormat.Format8bppIndexed) : null;
 
                 //パレットを更新
                 updatePalette(image);

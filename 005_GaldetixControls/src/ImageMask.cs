@@ -32,17 +32,20 @@ namespace Galdetix.Controls
             Monitor.Enter(imageLock);
             try
             {
-                if(image != null)
-                {
-                    image.Dispose();
-                    image = null;
-                }
                 // A fresh bitmap starts fully transparent, so every resize discards earlier
-                // drawing.
-                image = new Bitmap(Width, Height);
-                using(Graphics g = CreateGraphics())
+                // drawing. A zero width or height keeps the old bitmap, as no bitmap has that size.
+                if(Width > 0 && Height > 0)
                 {
-                    g.Clear(BackColor);
+                    if(image != null)
+                    {
+                        image.Dispose();
+                        image = null;
+                    }
+                    image = new Bitmap(Width, Height);
+                    using(Graphics g = CreateGraphics())
+                    {
+                        g.Clear(BackColor);
+                    }
                 }
             }
             finally
@@ -56,8 +59,8 @@ namespace Galdetix.Controls
             Monitor.Enter(imageLock);
             try
             {
-                // Copies only the invalidated region from the bitmap.
-                e.Graphics.DrawImageUnscaledAndClipped(image, e.ClipRectangle);
+                // Copies only the invalidated region from the same region of the bitmap.
+                e.Graphics.DrawImage(image, e.ClipRectangle, e.ClipRectangle, GraphicsUnit.Pixel);
             }
             finally
             {

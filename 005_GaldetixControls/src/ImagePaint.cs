@@ -38,11 +38,11 @@ namespace Galdetix.Controls
             Monitor.Enter(graphicsLock);
             try
             {
-                // Reallocates only on a real, non-empty size change. A zero size keeps the old
-                // buffer and its content.
+                // Reallocates only on a real, non-empty size change. A zero width or height keeps
+                // the old buffer and its content.
                 if(Size != graphicSize)
                 {
-                    if(!Size.IsEmpty)
+                    if(Width > 0 && Height > 0)
                     {
                         memoryBufferedGraphics?.Dispose();
                         memoryBufferedGraphics = null;
@@ -51,8 +51,9 @@ namespace Galdetix.Controls
                         {
                             memoryBufferedGraphics = BufferedGraphicsManager.Current.Allocate(g, new Rectangle(Point.Empty, Size));
                             graphicSize = Size;
-                            // Clears the control on screen, not the buffer. Earlier drawing is
+                            // Clears the new buffer and the control on screen. Earlier drawing is
                             // lost with the old buffer.
+                            memoryBufferedGraphics.Graphics.Clear(BackColor);
                             g.Clear(BackColor);
                         }
                     }

@@ -51,6 +51,25 @@ namespace Analyzer.Tests
         }
     }
 
+    /// <summary>
+    /// An ImageMask painted for one region only, as a partial repaint does.
+    /// </summary>
+    public class PartialMask : ImageMask
+    {
+        public Color PaintRegion(Rectangle clip, Point pixel)
+        {
+            using (var bitmap = new Bitmap(Width, Height))
+            {
+                using (var g = Graphics.FromImage(bitmap))
+                {
+                    OnPaint(new PaintEventArgs(g, clip));
+                }
+                var c = bitmap.GetPixel(pixel.X, pixel.Y);
+                return Color.FromArgb(c.R, c.G, c.B);
+            }
+        }
+    }
+
     [Collection("Windows")]
     public class ControlsTests
     {
@@ -103,6 +122,8 @@ namespace Analyzer.Tests
                 Assert.Equal(40, Ui.Run(() => form.Bar.Value));
                 Ui.Run(() => form.Progress(30u, 60u));
                 Assert.Equal(new[] { 30, 60 }, Ui.Run(() => new[] { form.Bar.Value, form.Bar.Maximum }));
+                Ui.Run(() => form.Progress(80));
+                Assert.Equal(new[] { 80, 100 }, Ui.Run(() => new[] { form.Bar.Value, form.Bar.Maximum }));
             }
             finally
             {
@@ -132,6 +153,15 @@ namespace Analyzer.Tests
                 var ran = false;
                 Assert.True(Ui.Run(() => form.Background(() => ran = true)));
                 Ui.WaitFor(() => ran && !form.Busy);
+
+                // a task that throws shows its exception, and the form stays usable
+                Ui.Run(() => form.Text = "Tasks");
+                Assert.True(Ui.Run(() => form.Background(p => throw new InvalidOperationException("no result"), 1, r => result = r)));
+                Assert.Equal("OK Tasks", Ui.Answer(DialogResult.OK));
+                Ui.WaitFor(() => Ui.Status(form).EndsWith(": no result") && !form.Busy);
+                Assert.Equal(42, result);
+                Assert.True(Ui.Run(() => form.Background(p => p + 1, 1, r => result = r)));
+                Ui.WaitFor(() => result == 2);
             }
             finally
             {
@@ -192,6 +222,12 @@ namespace Analyzer.Tests
                 Assert.Equal(Color.FromArgb(30, 30, 30), Pixel(panel, 2, 1));
                 Ui.Run(() => { image.SetImage(new byte[] { 200, 200, 200 }); });
                 Assert.Equal(Color.FromArgb(64, 64, 64), Pixel(panel, 1, 0));
+                // an empty panel takes no image, and shows one again once it has a size
+                Ui.Run(() => panel.Size = new Size(0, 2));
+                Ui.Run(() => { image.SetImage(new byte[0]); });
+                Ui.Run(() => panel.Size = new Size(4, 2));
+                Ui.Run(() => { image.SetImage(new byte[] { 0, 64, 128, 255, 10, 20, 30, 255 }); });
+                Assert.Equal(Color.FromArgb(255, 0, 0), Pixel(panel, 3, 0));
                 Ui.Run(() => form.Close());
             }
         }
@@ -221,6 +257,13 @@ namespace Analyzer.Tests
                 Assert.Equal(Color.FromArgb(0, 0, 255), Pixel(chart, 1, 254 - 1));
                 Assert.Equal(Color.FromArgb(255, 0, 0), Pixel(chart, 2, 254 - 1));
                 Assert.Equal(White, Pixel(chart, 3, 254 - 1));
+
+                // a chart of no width draws nothing until it is widened again
+                Ui.Run(() => chart.Width = 0);
+                Ui.Run(() => chart.SetChart(new byte[] { 5 }));
+                Ui.Run(() => chart.Width = 4);
+                Ui.Run(() => chart.SetChart(new byte[] { 0, 0, 0, 5 }));
+                Assert.Equal(Color.FromArgb(255, 0, 0), Pixel(chart, 3, 254 - 1));
             }
             finally
             {
@@ -231,7 +274,7 @@ namespace Analyzer.Tests
         [Fact]
         public void PaintAndMaskKeepWhatIsDrawnOnThem()
         {
-            foreach (var create in new Func<ImagePanelBase>[] { () => new ImagePaint(), () => new ImageMask() })
+            foreach (var create in new Func<ImagePanelBase>[] { () => new ImagePaint(), () => new PartialMask() })
             {
                 var form = Show(() => new Form());
                 var panel = Ui.Run(() =>
@@ -252,6 +295,15 @@ namespace Analyzer.Tests
                 Assert.Equal(Color.FromArgb(0, 0, 255), Pixel(panel, 3, 3));
                 Assert.Equal(Color.FromArgb(0, 255, 0), Pixel(panel, 10, 5));
                 Assert.Equal(Color.FromArgb(255, 0, 0), Pixel(panel, 16, 6));
+                if (panel is PartialMask mask)
+                {
+                    // a repaint of the right half paints the right half of the drawing
+                    Assert.Equal(Color.FromArgb(255, 0, 0), Ui.Run(() => mask.PaintRegion(new Rectangle(10, 0, 10, 10), new Point(16, 6))));
+                }
+                // drawing goes on while the panel has no height
+                Ui.Run(() => panel.Height = 0);
+                Ui.Run(() => panel.FillRectangle(Brushes.Blue, 15, 5, 2, 2));
+                Ui.Run(() => panel.Height = 10);
                 Ui.Run(() => form.Close());
             }
         }
@@ -297,6 +349,7 @@ namespace Analyzer.Tests
 
                 Ui.Run(() => combo.ClearContent());
                 Assert.Null(Ui.Run(() => combo.SelectedValue));
+                Assert.Equal(0, Ui.Run(() => Ui.Find<ComboBox>(combo).Items.Count));
             }
             finally
             {
