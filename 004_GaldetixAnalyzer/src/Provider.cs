@@ -180,10 +180,9 @@ namespace Galdetix.Analyzer
         /// </summary>
         protected void OnReceived(TData data)
         {
-            if (receive != null)
-            {
-                receive(data);
-            }
+            // The field is read once, so a handler removed meanwhile on another thread is no
+            // problem.
+            receive?.Invoke(data);
         }
 
 

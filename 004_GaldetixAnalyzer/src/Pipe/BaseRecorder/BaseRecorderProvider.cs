@@ -114,7 +114,10 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
         public override void Stop()
         {
             control.SetIdle();
-            runnningControl.FrameIndexChanged -= frameIndexChanged;
+            if (runnningControl != null)
+            {
+                runnningControl.FrameIndexChanged -= frameIndexChanged;
+            }
 
             base.Stop();
 

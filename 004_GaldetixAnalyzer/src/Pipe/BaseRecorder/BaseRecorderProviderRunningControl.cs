@@ -328,7 +328,9 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
                     // the step handlers stay within Minimum and Maximum.
                     buttonStepLeft.Enabled = (trackBarMain.Value > trackBarMain.Minimum);
                     buttonStepRight.Enabled = (trackBarMain.Value < trackBarMain.Maximum);
-                    trackBarMain.Enabled = true;
+                    // The speed box stays disabled when there are no frames, and so does the
+                    // slider.
+                    trackBarMain.Enabled = numericUpDownFps.Enabled;
                     buttonGoto.Enabled = true;
                     numericUpDownGoto.Enabled = true;
                     break;
