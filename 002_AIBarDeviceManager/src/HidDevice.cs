@@ -121,8 +121,9 @@ namespace AIBarDeviceManager
         }
 
         /// <summary>
-        /// Each completed read immediately queues the next one. An IOException, cancellation or
-        /// the disposed stream ends the loop for good, with no error raised.
+        /// Each completed read immediately queues the next one. An IOException or cancellation ends
+        /// the loop for good, with no error raised, and disposes the stream; closing the handle
+        /// ends it so.
         /// </summary>
         private void ReadCompleted(IAsyncResult ar)
         {
@@ -134,13 +135,11 @@ namespace AIBarDeviceManager
             }
             catch (System.IO.IOException)
             {
-
+                _DeviceStream.Dispose();
             }
             catch (OperationCanceledException)
             {
-            }
-            catch (ObjectDisposedException)
-            {
+                _DeviceStream.Dispose();
             }
         }
 
@@ -309,17 +308,13 @@ namespace AIBarDeviceManager
 
         
         /// <summary>
-        /// Disposes the stream, frees the preparse data and closes the handle once; later calls do
-        /// nothing and GetFeature/SetFeature then throw.
+        /// Frees the preparse data and closes the handle once; later calls do nothing and
+        /// GetFeature/SetFeature then throw.
         /// </summary>
         private void Dispose(bool disposing)
         {
             if (!disposedValue)
             {
-                if (disposing)
-                {
-                    _DeviceStream.Dispose();
-                }
                 WindowsAPI.FreePreparseData(_DeviceInfo.PreparseData);
                 WindowsAPI.CloseHandle(_DeviceInfo.DeviceHandle);
 
