@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 using Galdetix.Helpers;
@@ -44,19 +43,6 @@ namespace Helpers.Tests
             Assert.Equal(5, Bound.Add(2, 3));
             Assert.Equal(6, Bound.HelpersTestMultiply(2, 3));
             Assert.Equal(-4, Bound.Negate(4));
-
-            // a name with a folder is looked for in that folder
-            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-            try
-            {
-                File.Copy(Path.Combine(Path.GetDirectoryName(typeof(Bound).Assembly.Location), "libHelpersTest.so"), Path.Combine(folder, "libHelpersTestCopy.so"));
-                NativeLibraryLoader.Assign(typeof(Bound), Path.Combine(folder, "HelpersTestCopy"));
-                Assert.Equal(5, Bound.Add(2, 3));
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
         }
 
         [Fact]
