@@ -24,8 +24,8 @@ namespace Gardenor.AIBar
 			// Unmanaged copy plus PtrToStructure is needed because the packed layout and the fixed
 			// Touch array cannot be cast straight from a managed byte array.
 			IntPtr pData = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(HidReportHhCustom0Packet)));
-			Marshal.Copy(data, 0, (pData), data.Length);
-			_TouchPacket = Marshal.PtrToStructure<HidReportHhCustom0Packet>((pData));
+			Marshal.Copy(data, 0, pData, data.Length);
+			_TouchPacket = Marshal.PtrToStructure<HidReportHhCustom0Packet>(pData);
 			Marshal.FreeHGlobal(pData);
 
 		}
@@ -80,13 +80,13 @@ namespace Gardenor.AIBar
 			}
 			return tag;
 		}
-		public bool GetWidth(ref UInt16 var)
+		public bool GetWidth(ref UInt16 width)
 		{
-			return Interop.GetAIBarWidth(NativeHandle,ref var);
+			return Interop.GetAIBarWidth(NativeHandle,ref width);
 		}
-		public bool GetHeight(ref UInt16 var)
+		public bool GetHeight(ref UInt16 height)
 		{
-			return Interop.GetAIBarHeight(NativeHandle, ref var);
+			return Interop.GetAIBarHeight(NativeHandle, ref height);
 		}
 		public void SmulateTouchScreen(bool enabled)
 		{
