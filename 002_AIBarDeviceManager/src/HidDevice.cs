@@ -272,13 +272,13 @@ namespace AIBarDeviceManager
             }
             deviceInfo.DevicePath = pathName;
 
-            WindowsAPI.GETDeviceAttribute(deviceHandle, out deviceInfo.Attributes);
-            if (!WindowsAPI.GetPreparseData(deviceHandle, out deviceInfo.PreparseData))
+            WindowsAPI.HidD_GetAttributes(deviceHandle, out deviceInfo.Attributes);
+            if (!WindowsAPI.HidD_GetPreparsedData(deviceHandle, out deviceInfo.PreparseData))
             {
                 WindowsAPI.CloseHandle(deviceHandle);
                 return false;
             }
-            WindowsAPI.GetCaps(deviceInfo.PreparseData, out deviceInfo.HidCaps);
+            WindowsAPI.HidP_GetCaps(deviceInfo.PreparseData, out deviceInfo.HidCaps);
             WindowsAPI.CloseHandle(deviceHandle);
 
             return true;
@@ -299,7 +299,7 @@ namespace AIBarDeviceManager
             IntPtr deviceHandle = WindowsAPI.CreateDeviceFile(pathName, isExcluse, true);
             if (deviceHandle == IntPtr.Zero)
             {
-                WindowsAPI.FreePreparseData(hidDeviceInfo.PreparseData);
+                WindowsAPI.HidD_FreePreparsedData(hidDeviceInfo.PreparseData);
                 return null;
             }
             hidDeviceInfo.DeviceHandle = deviceHandle;
@@ -315,7 +315,7 @@ namespace AIBarDeviceManager
         {
             if (!disposedValue)
             {
-                WindowsAPI.FreePreparseData(_DeviceInfo.PreparseData);
+                WindowsAPI.HidD_FreePreparsedData(_DeviceInfo.PreparseData);
                 WindowsAPI.CloseHandle(_DeviceInfo.DeviceHandle);
 
                 disposedValue = true;
