@@ -5,7 +5,6 @@ using System.Text;
 using Microsoft.Win32.SafeHandles;
 using System.IO;
 using System.Runtime.InteropServices;
-using AIBarDeviceManager;
 
 
 namespace AIBarDeviceManager
@@ -65,7 +64,7 @@ namespace AIBarDeviceManager
         /// 获取特性报告值
         /// </summary>
         /// <param name="dataBuff">接受特性报告数据的字节数组</param>
-        /// <param name="len">要接收的特性报告数据的长度</param>
+        /// <param name="length">要接收的特性报告数据的长度</param>
         /// <returns>true成功 false失败</returns>
         public bool GetFeature(byte[] dataBuff, int length)
         {
@@ -287,16 +286,16 @@ namespace AIBarDeviceManager
         /// 创建HID设备
         /// </summary>
         /// <param name="pathName">设备路径</param>
-        /// <param name="isExcluse">是否独占</param>
+        /// <param name="isExclusive">是否独占</param>
         /// <returns>应用程序控制这个设备的</returns>
-        public static HidDevice CreateByPathname(string pathName, bool isExcluse)
+        public static HidDevice CreateByPathname(string pathName, bool isExclusive)
         {
             HidDeviceInfo hidDeviceInfo = new HidDeviceInfo();
             if (!GetDeviceInfo(pathName, ref hidDeviceInfo))
             {
                 return null;
             }
-            IntPtr deviceHandle = WindowsAPI.CreateDeviceFile(pathName, isExcluse, true);
+            IntPtr deviceHandle = WindowsAPI.CreateDeviceFile(pathName, isExclusive, true);
             if (deviceHandle == IntPtr.Zero)
             {
                 WindowsAPI.HidD_FreePreparsedData(hidDeviceInfo.PreparseData);
@@ -722,7 +721,7 @@ namespace AIBarDeviceManager
         /// 获取设备正在接收或曾经接收的声波信息
         /// </summary>
         /// <param name="index">组件号</param>
-        /// <param name="?">正在接收或曾经接收的声波信息的实例</param>
+        /// <param name="soundWaveInformation">正在接收或曾经接收的声波信息的实例</param>
         /// <returns>成功true 失败false</returns>
         public bool GetSoundWaveInformation(byte index, out SoundWaveInformation soundWaveInformation)
         {
@@ -1251,9 +1250,9 @@ namespace AIBarDeviceManager
             {
                 return false;
             }
-            for (int totalSelectorIndex = 0; totalSelectorIndex < sectorCount; totalSelectorIndex++)
+            for (int totalSectorIndex = 0; totalSectorIndex < sectorCount; totalSectorIndex++)
             {
-                if (!DataPartitionErase(index, id, (UInt16)totalSelectorIndex))
+                if (!DataPartitionErase(index, id, (UInt16)totalSectorIndex))
                 {
                     return false;
                 }
@@ -1269,12 +1268,12 @@ namespace AIBarDeviceManager
             int offset = 0;
             while (offset < value.Length)
             {
-                UInt16 selectorIndex = (UInt16)(offset / sectorSize);
+                UInt16 sectorIndex = (UInt16)(offset / sectorSize);
                 UInt16 columnIndex = (UInt16)(offset % sectorSize);
                 // Start of each chunk is aligned down to a word boundary inside its sector, and no
                 // chunk crosses a sector end.
                 columnIndex = (UInt16)(columnIndex / wordSize * wordSize);
-                offset = selectorIndex * sectorSize + columnIndex;
+                offset = sectorIndex * sectorSize + columnIndex;
                 UInt16 length = (UInt16)Math.Min(sectorSize - columnIndex, value.Length - offset);
                 if (length > maxSectorContentSize)
                 {
@@ -1282,7 +1281,7 @@ namespace AIBarDeviceManager
                 }
                 byte[] temp = new byte[length];
                 Array.Copy(value, offset, temp, 0, temp.Length);
-                if (!WriteDataBlock(index, id, selectorIndex, columnIndex, temp))
+                if (!WriteDataBlock(index, id, sectorIndex, columnIndex, temp))
                 {
                     return false;
                 }

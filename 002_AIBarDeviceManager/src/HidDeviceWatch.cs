@@ -9,7 +9,7 @@ namespace AIBarDeviceManager
     /// </summary>
     public class HidDeviceWatch
     {
-        public event EventHandler<AIBarDeviceManager.DeviceChangeEventArgs> DeviceArrialed;
+        public event EventHandler<DeviceChangeEventArgs> DeviceArrialed;
         public event EventHandler<DeviceChangeEventArgs> DeviceRemoved;
         private DeviceNotifyWindow _NotifyWindow;
         public int UsagePage
