@@ -45,9 +45,9 @@ namespace Analyzer.RawDataProcessor.Common {
         public static Simulator.Net.RawDataProcessor.ComponentParameter Convert(Setting.Meta.ISetting source) {
             // Matching uses IsAssignableFrom, so a subclass of a listed setting also converts; if
             // two keys matched, dictionary enumeration order would decide which one wins.
-            foreach (var h in invokers) {
-                if(h.Key.IsAssignableFrom(source.GetType()))
-                    return h.Value.convertInner.Invoke(source);
+            foreach (var invoker in invokers) {
+                if(invoker.Key.IsAssignableFrom(source.GetType()))
+                    return invoker.Value.convertInner.Invoke(source);
             }
             // Reached when no registered type matches the runtime type of source.
             throw new ArgumentOutOfRangeException();
