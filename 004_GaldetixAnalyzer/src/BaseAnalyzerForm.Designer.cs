@@ -66,7 +66,7 @@ namespace Galdetix.Analyzer
             this.components = new System.ComponentModel.Container();
             ComponentResourceManager resources = new ComponentResourceManager(typeof(BaseAnalyzerForm));
             this.providerLabel = new Label();
-            this.proessorCreatorLabel = new Label();
+            this.processorCreatorLabel = new Label();
             this.addProcessorButton = new Button();
             this.removeProcessorButton = new Button();
             this.clearProcessorButton = new Button();
@@ -94,8 +94,8 @@ namespace Galdetix.Analyzer
             // 
             // processorCreatorLabel
             // 
-            resources.ApplyResources(this.proessorCreatorLabel, "proessorCreatorLabel");
-            this.proessorCreatorLabel.Name = "proessorCreatorLabel";
+            resources.ApplyResources(this.processorCreatorLabel, "processorCreatorLabel");
+            this.processorCreatorLabel.Name = "processorCreatorLabel";
             // 
             // addProcessorButton
             // 
@@ -158,7 +158,7 @@ namespace Galdetix.Analyzer
             this.mainPanel.Controls.Add(this.providerLabel);
             this.mainPanel.Controls.Add(this.providerControlContainerPanel);
             this.mainPanel.Controls.Add(this.processorsListBox);
-            this.mainPanel.Controls.Add(this.proessorCreatorLabel);
+            this.mainPanel.Controls.Add(this.processorCreatorLabel);
             this.mainPanel.Name = "mainPanel";
             // 
             // processorCreatorControlContainerPanel
@@ -213,7 +213,7 @@ namespace Galdetix.Analyzer
 
         #endregion
         private Label providerLabel;
-        private Label proessorCreatorLabel;
+        private Label processorCreatorLabel;
         protected Button addProcessorButton;
         protected Button removeProcessorButton;
         protected Button clearProcessorButton;
