@@ -14,7 +14,7 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
         private readonly BaseRecorderProviderControl control;
         private readonly EventHandler frameIndexChanged;
         private readonly FileRecordHelper recorder;
-        private BaseRecorderProviderRunningControl runnningControl;
+        private BaseRecorderProviderRunningControl runningControl;
         private IDataDemonstration<TSetting, TData> demonstration;
         private IDeserializer<TData> deserializer;
         
@@ -90,23 +90,23 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
                 demonstration.Initialize(setting);
             }
             // The frame count is cast to int, because the running control takes an int.
-            runnningControl = new BaseRecorderProviderRunningControl(demonstration, (int)recorder.FrameCount)
+            runningControl = new BaseRecorderProviderRunningControl(demonstration, (int)recorder.FrameCount)
                 { Dock = DockStyle.Fill };
 
-            control.SetRunning(runnningControl);
+            control.SetRunning(runningControl);
 
             // The current frame is sent at once, so processors get data without waiting for the
             // user to move the index.
-            var read = runnningControl.FrameIndex;
-            if (read >= 0)
+            var frameIndex = runningControl.FrameIndex;
+            if (frameIndex >= 0)
             {
                 byte[] serializedData;
-                recorder.Read(runnningControl.FrameIndex, out serializedData);
+                recorder.Read(frameIndex, out serializedData);
                 Send(deserializer.Deserialize(serializedData));
             }
 
             // Subscribed only after the first frame is sent, so that frame is not sent twice.
-            runnningControl.FrameIndexChanged += frameIndexChanged;
+            runningControl.FrameIndexChanged += frameIndexChanged;
 
             base.Start(param, privateObject);
         }
@@ -114,17 +114,17 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
         public override void Stop()
         {
             control.SetIdle();
-            if (runnningControl != null)
+            if (runningControl != null)
             {
-                runnningControl.FrameIndexChanged -= frameIndexChanged;
+                runningControl.FrameIndexChanged -= frameIndexChanged;
             }
 
             base.Stop();
 
-            if (runnningControl != null)
+            if (runningControl != null)
             {
-                runnningControl.Dispose();
-                runnningControl = null;
+                runningControl.Dispose();
+                runningControl = null;
             }
             if (deserializer != null)
             {
@@ -141,7 +141,7 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
 
         public override void Pause()
         {
-            runnningControl.Pause();
+            runningControl.Pause();
 
             base.Pause();
         }
@@ -167,7 +167,7 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
             try
             {
                 byte[] serializedData;
-                recorder.Read(runnningControl.FrameIndex, out serializedData);
+                recorder.Read(runningControl.FrameIndex, out serializedData);
 
                 Send(deserializer.Deserialize(serializedData));
             }
@@ -190,10 +190,10 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
                     {
                         control.Dispose();
                     }
-                    if (runnningControl != null)
+                    if (runningControl != null)
                     {
-                        runnningControl.Dispose();
-                        runnningControl = null;
+                        runningControl.Dispose();
+                        runningControl = null;
                     }
                     recorder.Dispose();
                 }

@@ -27,7 +27,7 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
         private NumericUpDown numericUpDownGoto;
         private TrackBar trackBarMain;
 
-        private RunningState rs;
+        private RunningState runningState;
 
         /// <summary>
         /// Frame index at which timed playback pauses.
@@ -225,7 +225,7 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
             Controls.Add(buttonPlayPause);
             Name = "BaseRecorderProviderControl";
             Size = new System.Drawing.Size(680, 256);
-            Load += new EventHandler(RawdataRecorderProviderControl_Load);
+            Load += new EventHandler(BaseRecorderProviderRunningControl_Load);
             ((System.ComponentModel.ISupportInitialize)trackBarMain).EndInit();
             ((System.ComponentModel.ISupportInitialize)numericUpDownFps).EndInit();
             ((System.ComponentModel.ISupportInitialize)numericUpDownGoto).EndInit();
@@ -284,7 +284,7 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
                 return;
             }
 
-            rs = RunningState.Play;
+            runningState = RunningState.Play;
             this.dstIndex = dstIndex;
 
             // With a speed of 0 the state becomes Play without ticking, and a later speed change
@@ -298,14 +298,14 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
 
         public void Pause()
         {
-            rs = RunningState.Pause;
+            runningState = RunningState.Pause;
             timerMain.Stop();
             UpdateUI();
         }
 
         private void buttonReset_Click(object sender, EventArgs e)
         {
-            rs = RunningState.Pause;
+            runningState = RunningState.Pause;
             timerMain.Stop();
             this.trackBarMain.Value = 0;
             UpdateUI();
@@ -313,7 +313,7 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
 
         private void UpdateUI()
         {
-            switch (rs) {
+            switch (runningState) {
                 case RunningState.Play:
                     buttonPlayPause.Text = "Pause";
                     buttonStepLeft.Enabled = false;
@@ -375,9 +375,9 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
             UpdateUI();
         }
 
-        private void RawdataRecorderProviderControl_Load(object sender, EventArgs e)
+        private void BaseRecorderProviderRunningControl_Load(object sender, EventArgs e)
         {
-            rs = RunningState.Pause;
+            runningState = RunningState.Pause;
             // Applies the initial speed to the timer interval before the first play.
             numericUpDownFps_ValueChanged(sender, e);
             UpdateUI();
@@ -410,7 +410,7 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
                 // Tick interval in whole milliseconds, truncated: 120 fps gives 1000 / 120 = 8 ms,
                 // and 1000 fps gives 1 ms.
                 timerMain.Interval = (int)(1000 / numericUpDownFps.Value);
-                if (rs == RunningState.Play) {
+                if (runningState == RunningState.Play) {
                     timerMain.Enabled = true;
                 }
             }
@@ -423,7 +423,7 @@ namespace Galdetix.Analyzer.Pipe.BaseRecorder
 
         private void buttonPlayPause_Click(object sender, EventArgs e)
         {
-            switch (rs) {
+            switch (runningState) {
                 case RunningState.Play:
                     Pause();
                     break;
