@@ -100,12 +100,12 @@ namespace Galdetix.Analyzer
             var providers = PlugInHelper.GetAllTypes<IProvider<TSetting, TData>>(
                 Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), p => { SetProgress((curProgress * 100 + p * 50) / 100); });
             curProgress += 50;
-            SetProgress((curProgress * 100 + 0 * 50) / 100);
+            SetProgress(curProgress);
 
             var processorCreators = PlugInHelper.GetAllTypes<IProcessorCreator<TSetting, TData>>(
                 Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), p => { SetProgress((curProgress * 100 + p * 50) / 100); });
             curProgress += 50;
-            SetProgress((curProgress * 100 + 0 * 50) / 100);
+            SetProgress(curProgress);
 
             // Created before any processor can be added, since the add, start and stop handlers
             // use it without a null check.
@@ -129,7 +129,7 @@ namespace Galdetix.Analyzer
                     // that case nothing is selected.
                     try
                     {
-                        providerComboBox.SelectedIndex = global::Galdetix.Analyzer.Properties.Settings.Default.ProviderIndex;
+                        providerComboBox.SelectedIndex = Properties.Settings.Default.ProviderIndex;
                     }
                     catch
                     {
@@ -150,7 +150,7 @@ namespace Galdetix.Analyzer
 
                     try
                     {
-                        processorCreatorComboBox.SelectedIndex = global::Galdetix.Analyzer.Properties.Settings.Default.ProcessorIndex;
+                        processorCreatorComboBox.SelectedIndex = Properties.Settings.Default.ProcessorIndex;
                     }
                     catch
                     {
@@ -242,8 +242,8 @@ namespace Galdetix.Analyzer
             try
             {
                 // -1 means nothing is selected.
-                var creatorFakeIndex = processorCreatorComboBox.SelectedIndex;
-                if (creatorFakeIndex >= 0)
+                var creatorIndex = processorCreatorComboBox.SelectedIndex;
+                if (creatorIndex >= 0)
                 {
                     // Each click creates a new processor instance, so the same creator can appear
                     // several times in the chain.
@@ -379,7 +379,7 @@ namespace Galdetix.Analyzer
                     if (_param != null)
                     {
                         var setting = (TSetting)_param[0];
-                        var providePrivateStuff = _param[1];
+                        var providerPrivateStuff = _param[1];
                         var providerParam = _param[2];
 
                         // Every processor is initialized before the provider starts, so none
@@ -396,7 +396,7 @@ namespace Galdetix.Analyzer
                             }
                         }
 
-                        provider.Start(providerParam, providePrivateStuff);
+                        provider.Start(providerParam, providerPrivateStuff);
                     }
                     else
                     {
