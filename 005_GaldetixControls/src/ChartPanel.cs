@@ -14,7 +14,7 @@ namespace Galdetix.Controls
 	public class ChartPanel : Panel
 	{
 		/// <summary>
-		/// Flags are bit positions in the pixel byte; updatePattle assigns colours to every
+		/// Flags are bit positions in the pixel byte; updatePalette assigns colours to every
 		/// combination of them.
 		/// </summary>
 		private const byte BackGroundColorFlag = 0;
@@ -33,7 +33,7 @@ namespace Galdetix.Controls
 			set
 			{
 				this.backgroundColor = value;
-				this.updatePattle();
+				this.updatePalette();
 			}
 
 			get { return this.backgroundColor; }
@@ -44,7 +44,7 @@ namespace Galdetix.Controls
 			set
 			{
 				this.chart0Color = value;
-				this.updatePattle();
+				this.updatePalette();
 			}
 
 			get { return this.chart0Color; }
@@ -55,7 +55,7 @@ namespace Galdetix.Controls
 			set
 			{
 				this.chart1Color = value;
-				this.updatePattle();
+				this.updatePalette();
 			}
 
 			get { return this.chart1Color; }
@@ -66,14 +66,14 @@ namespace Galdetix.Controls
 			set
 			{
 				this.gridColor = value;
-				this.updatePattle();
+				this.updatePalette();
 			}
 
 			get { return this.gridColor; }
 		}
 
 		/// <summary>
-		/// updatePattle returns early here because no bitmap exists yet; colours reach the palette
+		/// updatePalette returns early here because no bitmap exists yet; colours reach the palette
 		/// once OnSizeChanged creates the bitmap.
 		/// </summary>
 		public ChartPanel()
@@ -83,7 +83,7 @@ namespace Galdetix.Controls
 			this.chart0Color = Color.Red;
 			this.chart1Color = Color.Blue;
 			this.gridColor = Color.Gray;
-			this.updatePattle();
+			this.updatePalette();
 			this.chart = null;
 			this.BackColor = Color.Black;
 
@@ -239,7 +239,7 @@ namespace Galdetix.Controls
 				}
 
 				this.chart = this.Width > 0 ? new Bitmap(this.Width, 255, PixelFormat.Format8bppIndexed) : null;
-				this.updatePattle();
+				this.updatePalette();
 			}
 
 			base.OnSizeChanged(e);
@@ -267,7 +267,7 @@ namespace Galdetix.Controls
 		/// weigh 128 and the grid 64. For example, red plus blue gives (255*128)/256 = 127 per
 		/// channel, which is (127,0,127). Index 0 is the background.
 		/// </summary>
-		private void updatePattle()
+		private void updatePalette()
 		{
 			if (this.chart == null)
 			{
@@ -276,7 +276,7 @@ namespace Galdetix.Controls
 
 			ColorPalette palette = this.chart.Palette;
 
-			KeyValuePair<Color, byte>[] colorPattle = new KeyValuePair<Color, byte>[] {
+			KeyValuePair<Color, byte>[] colorPalette = new KeyValuePair<Color, byte>[] {
 					new KeyValuePair<Color, byte>(this.chart0Color, 128),
 					new KeyValuePair<Color, byte>(this.chart1Color, 128),
 					new KeyValuePair<Color, byte>(this.gridColor, 64),
@@ -287,17 +287,17 @@ namespace Galdetix.Controls
 				int sR, sG, sB, sA;
 				sR = sG = sB = sA = 0;
 
-				for (int j = 0; j < colorPattle.Length; j++)
+				for (int j = 0; j < colorPalette.Length; j++)
 				{
 					if ((i >> j & 1) == 0)
 					{
 						continue;
 					}
 
-					sR += colorPattle[j].Key.R * colorPattle[j].Value;
-					sG += colorPattle[j].Key.G * colorPattle[j].Value;
-					sB += colorPattle[j].Key.B * colorPattle[j].Value;
-					sA += colorPattle[j].Value;
+					sR += colorPalette[j].Key.R * colorPalette[j].Value;
+					sG += colorPalette[j].Key.G * colorPalette[j].Value;
+					sB += colorPalette[j].Key.B * colorPalette[j].Value;
+					sA += colorPalette[j].Value;
 				}
 
 				if (sA == 0)
