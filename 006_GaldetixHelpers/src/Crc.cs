@@ -27,7 +27,7 @@ namespace Galdetix.Helpers
         /// </summary>
         public static uint Crc32(uint source, byte[] data)
         {
-            uint para = BitReverse(0x04C11DB7);
+            uint polynomial = BitReverse(0x04C11DB7);
             foreach (byte temp in data)
             {
                 byte value = temp;
@@ -39,7 +39,7 @@ namespace Galdetix.Helpers
                     {
                         source >>= 1;
                         source |= 0x80000000;
-                        source ^= para;
+                        source ^= polynomial;
                     }
                     else
                     {

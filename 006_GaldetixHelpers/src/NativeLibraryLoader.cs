@@ -115,9 +115,9 @@ namespace Galdetix.Helpers
             {
                 public const int Lazy = 0x0001;
                 public const int Now = 0x0002;
-                public const int BingdingMask = 0x0003;
+                public const int BindingMask = 0x0003;
                 public const int Noload = 0x0004;
-                public const int Deepbing = 0x0008;
+                public const int Deepbind = 0x0008;
             }
 
             [DllImport("dl")]
@@ -238,7 +238,7 @@ namespace Galdetix.Helpers
 
         private static void AssignFromLibrary(Type t, string libName, DynamicLibraryLoader dll)
         {
-            var delefts = new List<FieldInfo>();
+            var assignedFields = new List<FieldInfo>();
 
             if (!dll.Load(libName))
             {
@@ -341,21 +341,21 @@ namespace Galdetix.Helpers
                         field.SetValue(null, symbol);
 
                         // Keep track of what we've done so far for error handling and cleanup...
-                        delefts.Add(field);
+                        assignedFields.Add(field);
                     }
                 }
 
                 // Cleanup as required...
-                if (delefts.Count == 0)
+                if (assignedFields.Count == 0)
                 {
                     dll.Free();
                 }
             }
             catch
             {
-                foreach (var fiDeletefs in delefts)
+                foreach (var field in assignedFields)
                 {
-                    fiDeletefs.SetValue(null, null);
+                    field.SetValue(null, null);
                 }
 
                 dll.Free();
