@@ -21,7 +21,7 @@ namespace Galdetix.Helpers
             /// <summary>
             /// Holds the 4-byte CRC32 of the upper-cased extension string, not the extension text.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = ExtensionSize)]
             public byte[] Extension;
             public long DateTime;
             public uint InformationSize;
@@ -322,22 +322,22 @@ namespace Galdetix.Helpers
         /// </summary>
         public void ReadNext(out byte[] data)
         {
-            ((invoker as Reader)).ReadNext(out data);
+            (invoker as Reader).ReadNext(out data);
         }
 
         public void Read(int index, out byte[] data)
         {
-            ((invoker as Reader)).Read(index, out data);
+            (invoker as Reader).Read(index, out data);
         }
 
         public void WriteNext(byte[] data)
         {
-            ((invoker as Writer)).WriteNext(data);
+            (invoker as Writer).WriteNext(data);
         }
 
         public void Write(int index, byte[] data)
         {
-            ((invoker as Writer)).Write(index, data);
+            (invoker as Writer).Write(index, data);
         }
 
         public void Dispose()
