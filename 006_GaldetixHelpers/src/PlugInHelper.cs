@@ -13,16 +13,16 @@ namespace Galdetix.Helpers
         /// <summary>
         /// Folders that already have a resolve handler, so one path is never hooked twice.
         /// </summary>
-        private static List<string> pathes;
+        private static List<string> paths;
         static PlugInHelper()
         {
-            pathes = new List<string>();
+            paths = new List<string>();
         }
 
         [Obsolete]
         public static IEnumerable<T> GetAllMembers<T>(string path, Action<int> reportPercentProgress)
         {
-            if (path != null && !pathes.Contains(path))
+            if (path != null && !paths.Contains(path))
             {
                 // Dependencies are looked for as name.dll in the same folder as the plug-ins. A
                 // name not there gives null, so other handlers and lookups still get their turn.
@@ -35,13 +35,13 @@ namespace Galdetix.Helpers
 
                 AppDomain.CurrentDomain.AssemblyResolve += handler;
 
-                pathes.Add(path);
+                paths.Add(path);
             }
             if (reportPercentProgress != null)
             {
                 reportPercentProgress(0);
             }
-            List<T> temps = new List<T>();
+            List<T> members = new List<T>();
             string[] files = Directory.GetFiles(path, "*.dll");
             for (int index = 0; index < files.Length; index++)
             {
@@ -73,7 +73,7 @@ namespace Galdetix.Helpers
                             {
                                 // Types without a public parameterless constructor, and abstract
                                 // types, throw here and are skipped without notice.
-                                temps.Add((T)Activator.CreateInstance(item));
+                                members.Add((T)Activator.CreateInstance(item));
                             }
                         }
                         catch
@@ -91,7 +91,7 @@ namespace Galdetix.Helpers
             {
                 reportPercentProgress(100);
             }
-            return temps;
+            return members;
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace Galdetix.Helpers
         /// </summary>
         public static IEnumerable<Creator<T>> GetAllTypes<T>(string path, Action<int> reportPercentProgress)
         {
-            if (path != null && !pathes.Contains(path))
+            if (path != null && !paths.Contains(path))
             {
                 ResolveEventHandler handler = new ResolveEventHandler((sender, args) =>
                 {
@@ -164,7 +164,7 @@ namespace Galdetix.Helpers
 
                 AppDomain.CurrentDomain.AssemblyResolve += handler;
 
-                pathes.Add(path);
+                paths.Add(path);
             }
             if (reportPercentProgress != null)
             {

@@ -24,7 +24,7 @@ namespace Galdetix.Helpers
             }
             // Each slot holds the 1-based position of the field being printed at that level; 0
             // means the level has not started yet.
-            int[] indexs = new int[MAX_NESTED_LEVEL];
+            int[] indexes = new int[MAX_NESTED_LEVEL];
             FieldInfo[][] fields = new FieldInfo[MAX_NESTED_LEVEL][];
             Type[] types = new Type[MAX_NESTED_LEVEL];
             fields[0] = type.GetFields();
@@ -37,11 +37,11 @@ namespace Galdetix.Helpers
             {
                 // Advancing before the bounds check makes the index point one past the current
                 // field, so the field itself is always read at index minus one.
-                indexs[level]++;
+                indexes[level]++;
 
-                if (indexs[level] <= fields[level].Length)
+                if (indexes[level] <= fields[level].Length)
                 {
-                    Type fieldType = fields[level][indexs[level] - 1].FieldType;
+                    Type fieldType = fields[level][indexes[level] - 1].FieldType;
                     while (fieldType.IsArray)
                     {
                         fieldType = fieldType.GetElementType();
@@ -50,7 +50,7 @@ namespace Galdetix.Helpers
                     // after its current one, which keeps vertical lines joined to later siblings.
                     for (int i = 0; i < level; i++)
                     {
-                        if (indexs[i] < fields[i].Length)
+                        if (indexes[i] < fields[i].Length)
                         {
                             write("  |");
                         }
@@ -59,11 +59,11 @@ namespace Galdetix.Helpers
                             write("   ");
                         }
                     }
-                    write($"  |--{fields[level][indexs[level] - 1].Name} - {fields[level][indexs[level] - 1].FieldType}\r\n");
+                    write($"  |--{fields[level][indexes[level] - 1].Name} - {fields[level][indexes[level] - 1].FieldType}\r\n");
                     // Static fields, and fields of a type already being expanded at this or an outer
                     // level, are printed but not expanded, so a type holding a field of its own type
                     // does not recurse forever.
-                    if (!fieldType.IsPrimitive && !fields[level][indexs[level] - 1].IsStatic && Array.IndexOf(types, fieldType, 0, level + 1) < 0)
+                    if (!fieldType.IsPrimitive && !fields[level][indexes[level] - 1].IsStatic && Array.IndexOf(types, fieldType, 0, level + 1) < 0)
                     {
                         fields[level + 1] = fieldType.GetFields();
                         types[level + 1] = fieldType;
@@ -75,7 +75,7 @@ namespace Galdetix.Helpers
                     // Clearing the finished level lets the parent resume at its next field on the
                     // next pass.
                     fields[level] = null;
-                    indexs[level] = 0;
+                    indexes[level] = 0;
                     level--;
                 }
             }
@@ -92,7 +92,7 @@ namespace Galdetix.Helpers
                 return;
             }
 
-            int[] indexs = new int[MAX_NESTED_LEVEL];
+            int[] indexes = new int[MAX_NESTED_LEVEL];
             int[] sizes = new int[MAX_NESTED_LEVEL];
             int[] offsets = new int[MAX_NESTED_LEVEL];
             object[] values = new object[MAX_NESTED_LEVEL];
@@ -116,10 +116,10 @@ namespace Galdetix.Helpers
             while (level >= 0)
             {
                 // A null reference has no leaves, so its level ends at once.
-                if (values[level] == null || indexs[level] >= fields[level].Length)
+                if (values[level] == null || indexes[level] >= fields[level].Length)
                 {
                     fields[level] = null;
-                    indexs[level] = 0;
+                    indexes[level] = 0;
                     level--;
                     continue;
                 }
@@ -129,12 +129,12 @@ namespace Galdetix.Helpers
                 if (value.GetType().IsPrimitive || value.GetType().IsEnum)
                 {
                     write($"{names[level]}={values[level]}    as {value.GetType()}\r\n");
-                    offsets[level] = sizes[level] = indexs[level] = 0;
+                    offsets[level] = sizes[level] = indexes[level] = 0;
                     fields[level] = null;
                     level--;
                     continue;
                 }
-                FieldInfo field = fields[level][indexs[level]];
+                FieldInfo field = fields[level][indexes[level]];
                 if (!field.IsStatic)
                 {
                     // Array sizing happens only on the first element; after that, sizes and
@@ -211,12 +211,12 @@ namespace Galdetix.Helpers
                     if (offsets[level] == sizes[level])
                     {
                         offsets[level] = sizes[level] = 0;
-                        indexs[level] += 1;
+                        indexes[level] += 1;
                     }
                 }
                 else
                 {
-                    indexs[level] += 1;
+                    indexes[level] += 1;
                 }
                 // Only an instance field set up a next level; a static one is skipped in place.
                 if (!field.IsStatic)
