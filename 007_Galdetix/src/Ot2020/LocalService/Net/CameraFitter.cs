@@ -25,7 +25,7 @@ namespace Ot2020.LocalService.Net
             using (var trashCollector = new DisposableCollection())
             {
                 var touchScreenMetaData = trashCollector.Add(new SmartPtr(touchScreenLayout));
-                var calibrationInput = new NativeInvoker.TypelessArrayInput
+                var touchScreenLayoutInput = new NativeInvoker.TypelessArrayInput
                 {
                     ptr = touchScreenMetaData.Ptr,
                     length = (uint)touchScreenMetaData.Size,
@@ -46,7 +46,7 @@ namespace Ot2020.LocalService.Net
                 // The byte count and the array length always come from the same array, so they
                 // always agree.
                 handle = NativeInvoker.CameraFitterCreate.Invoke(
-                    calibrationInput,
+                    touchScreenLayoutInput,
                     (byte)cameraCalibrating.Length,
                     cameraCalibratingArrayInput
                 );

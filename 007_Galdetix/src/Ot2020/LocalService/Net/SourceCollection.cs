@@ -79,8 +79,8 @@ namespace Ot2020.LocalService.Net
                 IntPtr[] nativeDataPtr = new IntPtr[data.Length];
                 for (var i = 0; i < data.Length; ++i)
                 {
-                    var handle = trashCollection.Add(new SmartPtr(data[i]));
-                    nativeDataPtr[i] = handle.Ptr;
+                    var pointer = trashCollection.Add(new SmartPtr(data[i]));
+                    nativeDataPtr[i] = pointer.Ptr;
                 }
                 NativeInvoker.CameraFitterSourceCollectionAddItem.Invoke(this.handle, nativeDataPtr);
             }
