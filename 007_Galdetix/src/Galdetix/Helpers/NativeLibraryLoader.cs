@@ -70,37 +70,37 @@ namespace Galdetix.Helpers
 								// Fields that already hold a value are left as they are, so
 								// calling this again does not rebind them.
 								if (field.GetValue(null) == null) {
-									Delegate dd = dll.GetSymbol(procName, field.FieldType);
+									Delegate symbol = dll.GetSymbol(procName, field.FieldType);
 									// When the bare name is not exported, the name with an A or W
 									// suffix is tried, chosen by CharSet or by the system
 									// character size.
-									if (dd == null) {
-										CharSet cs = CharSet.Auto;
+									if (symbol == null) {
+										CharSet charset = CharSet.Auto;
 										if (ufpAttr == null || ufpAttr.CharSet == CharSet.Auto || !Enum.IsDefined(typeof(CharSet), ufpAttr.CharSet))
 											switch (Marshal.SystemDefaultCharSize) {
 												case 1:
-													cs = CharSet.Ansi;
+													charset = CharSet.Ansi;
 													break;
 												case 2:
-													cs = CharSet.Unicode;
+													charset = CharSet.Unicode;
 													break;
 											}
 										else
-											cs = ufpAttr.CharSet;
+											charset = ufpAttr.CharSet;
 
-										switch (cs) {
+										switch (charset) {
 											case CharSet.Ansi:
-												dd = dll.GetSymbol($"{procName}A", field.FieldType);
+												symbol = dll.GetSymbol($"{procName}A", field.FieldType);
 												break;
 											case CharSet.Unicode:
-												dd = dll.GetSymbol($"{procName}W", field.FieldType);
+												symbol = dll.GetSymbol($"{procName}W", field.FieldType);
 												break;
 										}
-										if (dd == null)
+										if (symbol == null)
 											throw new EntryPointNotFoundException();
 									}
 
-									field.SetValue(null, dd);
+									field.SetValue(null, symbol);
 									loadedField.Add(field);
 								}
 							}

@@ -58,9 +58,9 @@ namespace Galdetix.Helpers {
 			if (this.value == IntPtr.Zero) {
 				return null;
 			}
-			Byte[] cyp = new Byte[length];
-			Marshal.Copy(IntPtr.Add(this.value, startIndex), cyp, 0, length);
-			return cyp;
+			Byte[] bytes = new Byte[length];
+			Marshal.Copy(IntPtr.Add(this.value, startIndex), bytes, 0, length);
+			return bytes;
 		}
 
 		[Obsolete]
