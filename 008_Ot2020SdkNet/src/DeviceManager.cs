@@ -1,6 +1,5 @@
 using Galdetix.Helpers;
 using Ot2020.Sdk.Net.Exceptions;
-using Ot2020.Sdk.Net.NatriveInterface;
 using Ot2020.Sdk.Net.NativeInterface;
 using Ot2020.Sdk.Net.Types;
 using System;

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the native Ot2020 SDK library (libOt2020.so here, Ot2020.dll on Windows) that
  * Ot2020.Sdk.Net binds through NativeLibraryLoader. It exports every entry point that
- * NatriveInterface/Invoker.cs declares, with the signatures of its delegates, and answers them
+ * NativeInterface/Invoker.cs declares, with the signatures of its delegates, and answers them
  * from the simulated device in device.c. Strings are the platform's "Auto" strings, which are
  * 8-bit on Mono here.
  */

@@ -1,4 +1,3 @@
-using Ot2020.Sdk.Net.NativeInterface;
 using Ot2020.Sdk.Net.Types;
 using System;
 using System.Collections.Generic;

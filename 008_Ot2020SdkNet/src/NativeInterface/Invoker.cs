@@ -1,11 +1,10 @@
 using Galdetix.Helpers;
-using Ot2020.Sdk.Net.NativeInterface;
 using Ot2020.Sdk.Net.Types;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
-namespace Ot2020.Sdk.Net.NatriveInterface
+namespace Ot2020.Sdk.Net.NativeInterface
 {
     internal static class Invoker
     {
