@@ -242,8 +242,8 @@ namespace Ot2020.Sdk.Net
         {
             // The cached path limit for this index caps the size of every request.
             var path = pathInformation[index];
-            var vs = new byte[length];
-            using (var ps = new SmartPtr((int)path.MaxInDataContentSize))
+            var image = new byte[length];
+            using (var buffer = new SmartPtr((int)path.MaxInDataContentSize))
             {
                 uint received = 0;
                 // Each call asks for up to MaxInDataContentSize bytes starting at the bytes
@@ -252,7 +252,7 @@ namespace Ot2020.Sdk.Net
                 while (received < length)
                 {
                     uint dataCount;
-                    var result = Invoker.Ot2020GetImageData.Invoke(handle, index, received, Math.Min(path.MaxInDataContentSize, length - received), ps.Ptr, out dataCount);
+                    var result = Invoker.Ot2020GetImageData.Invoke(handle, index, received, Math.Min(path.MaxInDataContentSize, length - received), buffer.Ptr, out dataCount);
                     Ot2020Exception.Check(result);
                     // A zero-length answer ends the loop early, as in SwapRead. The returned array
                     // then keeps zeros past what was received.
@@ -260,12 +260,12 @@ namespace Ot2020.Sdk.Net
                     {
                         break;
                     }
-                    ps.DumpTo(vs, (int)received, (int)dataCount);
+                    buffer.DumpTo(image, (int)received, (int)dataCount);
                     received += dataCount;
                     progress?.Invoke(received, length);
                 }
             }
-            return vs;
+            return image;
         }
 
         #endregion
@@ -409,12 +409,12 @@ namespace Ot2020.Sdk.Net
         {
             // The partition is read with diagnosis mode on. It is switched off again after the
             // last region.
-            var resut = Invoker.Ot2020SetDiagnosis.Invoke(handle, index, 1);
-            Ot2020Exception.Check(resut);
+            var result = Invoker.Ot2020SetDiagnosis.Invoke(handle, index, 1);
+            Ot2020Exception.Check(result);
 
             ushort regionSize, regionCount, readUnitSize;
-            resut = Invoker.Ot2020GetDataPartitionInformation.Invoke(handle, index, id, out regionSize, out regionCount, out readUnitSize);
-            Ot2020Exception.Check(resut);
+            result = Invoker.Ot2020GetDataPartitionInformation.Invoke(handle, index, id, out regionSize, out regionCount, out readUnitSize);
+            Ot2020Exception.Check(result);
 
             // The result holds the regions back to back, so region i starts at i * regionSize. For
             // example, 4 regions of 1000 bytes give 4000 bytes.
@@ -445,9 +445,8 @@ namespace Ot2020.Sdk.Net
 
                     using var buffer = new SmartPtr(length);
                     ushort read;
-                    var bufferSize = (ushort)buffer.Size;
-                    resut = Invoker.Ot2020DataPartitionRead.Invoke(handle, index, id, (ushort)i, offset, bufferSize, buffer.Ptr, out read);
-                    Ot2020Exception.Check(resut);
+                    result = Invoker.Ot2020DataPartitionRead.Invoke(handle, index, id, (ushort)i, offset, (ushort)buffer.Size, buffer.Ptr, out read);
+                    Ot2020Exception.Check(result);
                     // Only the bytes reported as read are copied, at the region's base plus the
                     // local offset.
                     buffer.DumpTo(value, i * regionSize + offset, read);
@@ -460,8 +459,8 @@ namespace Ot2020.Sdk.Net
                 }
             }
 
-            resut = Invoker.Ot2020SetDiagnosis.Invoke(handle, index, 0);
-            Ot2020Exception.Check(resut);
+            result = Invoker.Ot2020SetDiagnosis.Invoke(handle, index, 0);
+            Ot2020Exception.Check(result);
             return value;
         }
 
@@ -500,13 +499,13 @@ namespace Ot2020.Sdk.Net
                 // The local offset is aligned down to a write unit and the flat offset is rebuilt
                 // from both.
                 var i = (ushort)(offset / regionSize);
-                var localOffet = (ushort)(offset % regionSize);
-                localOffet = (ushort)(localOffet / writeUnitSize * writeUnitSize);
-                offset = i * regionSize + localOffet;
+                var localOffset = (ushort)(offset % regionSize);
+                localOffset = (ushort)(localOffset / writeUnitSize * writeUnitSize);
+                offset = i * regionSize + localOffset;
                 // A chunk never crosses a region end or the data end, and is then capped at
                 // blockLength. With 1000-byte regions and 56-byte blocks, a region is written in
                 // 17 full chunks plus a 48-byte tail.
-                var length = (ushort)Math.Min(regionSize - localOffet, value.Length - offset);
+                var length = (ushort)Math.Min(regionSize - localOffset, value.Length - offset);
                 if (length > blockLength)
                 {
                     length = blockLength;
@@ -514,7 +513,7 @@ namespace Ot2020.Sdk.Net
                 // The slice value[offset .. offset + length] is handed to the native call.
                 using var buffer = new SmartPtr(value, offset, length);
 
-                result = Invoker.Ot2020DataPartitionWrite.Invoke(handle, index, id, i, localOffet, length, buffer.Ptr);
+                result = Invoker.Ot2020DataPartitionWrite.Invoke(handle, index, id, i, localOffset, length, buffer.Ptr);
                 Ot2020Exception.Check(result);
                 offset += length;
                 progress?.Invoke((uint)offset, (uint)value.Length);
@@ -694,11 +693,11 @@ namespace Ot2020.Sdk.Net
         /// <returns>轮询部件索引</returns>
         public byte[] GetPollingComponents(byte index)
         {
-            using var b = new SmartPtr(255);
+            using var buffer = new SmartPtr(255);
             byte count;
-            var result = Invoker.Ot2020GetPollingComponents.Invoke(handle, index, (byte)b.Size, b.Ptr, out count);
+            var result = Invoker.Ot2020GetPollingComponents.Invoke(handle, index, (byte)buffer.Size, buffer.Ptr, out count);
             Ot2020Exception.Check(result);
-            return b.Dump(0, count);
+            return buffer.Dump(0, count);
         }
 
         public byte GetDeviceTag(byte index)

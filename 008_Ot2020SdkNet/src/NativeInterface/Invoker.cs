@@ -70,7 +70,7 @@ namespace Ot2020.Sdk.Net.NativeInterface
         /// LogicPath.GetCharacteristic
         /// </summary>
         [UnmanagedDll(EntryPoint = nameof(Ot2020GetPathInformation))]
-        public static readonly Ot2020Ot2020GetPathInformationInvoker Ot2020GetPathInformation;
+        public static readonly Ot2020GetPathInformationInvoker Ot2020GetPathInformation;
 
         /// <summary>
         /// 取得UUID
@@ -393,8 +393,7 @@ namespace Ot2020.Sdk.Net.NativeInterface
         public static Version GetSdkVersion()
         {
             Ot2020GetVersion.Invoke(out byte major, out byte minor, out ushort build, out ushort revision);
-            var ver = new Version(major, minor, build, revision);
-            return ver;
+            return new Version(major, minor, build, revision);
         }
 
         /// <summary>
@@ -503,7 +502,7 @@ namespace Ot2020.Sdk.Net.NativeInterface
             );
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-        public delegate byte Ot2020Ot2020GetPathInformationInvoker(
+        public delegate byte Ot2020GetPathInformationInvoker(
             [In]nint device
             , [In]byte componentIndex
             , [In]byte componentIndexOffset
