@@ -110,7 +110,7 @@ namespace Ot2020.Sdk.Net
             // instead of throwing, unlike the other queries.
             using var buffer = new SmartPtr(128);
             byte bytesWritten;
-            var result = Invoker.Ot2020ExchangeImageResult.Invoke(handle, index, buffer.Ptr, 128, out bytesWritten);
+            var result = Invoker.Ot2020ExchangeImageResult.Invoke(handle, index, buffer.Ptr, (byte)buffer.Size, out bytesWritten);
             if (result != 0)
             {
                 return null;
