@@ -271,9 +271,9 @@ namespace Galdetix.Helpers
             {
                 public const int Lazy = 0x00001;
                 public const int Now = 0x00002;
-                public const int BingdingMask = 0x3;
+                public const int BindingMask = 0x3;
                 public const int Noload = 0x00004;
-                public const int Deepbing = 0x00008;
+                public const int Deepbind = 0x00008;
             }
 
             private static readonly string Architecture = GetArchitecture();
@@ -296,8 +296,8 @@ namespace Galdetix.Helpers
 
                 if (!LoadFile(fileName))
                 {
-                    string archfilePath = Path.Combine(Architecture, Path.GetFileName(fileName));
-                    if (!LoadFile(archfilePath))
+                    string archFilePath = Path.Combine(Architecture, Path.GetFileName(fileName));
+                    if (!LoadFile(archFilePath))
                     {
                         return false;
                     }

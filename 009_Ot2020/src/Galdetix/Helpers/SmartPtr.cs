@@ -94,7 +94,7 @@ namespace Galdetix.Helpers
         }
 
         /// <summary>
-        /// IDilosableインターフェースを実装
+        /// IDisposableインターフェースを実装
         /// </summary>
         public void Dispose()
         {
@@ -107,7 +107,7 @@ namespace Galdetix.Helpers
         }
 
         /// <summary>
-        /// IDilosableインターフェースを実装
+        /// IDisposableインターフェースを実装
         /// </summary>
         /// <param name="disposing">マネージ解附  
         /// 廚顱錙
